@@ -1,0 +1,132 @@
+using System;
+using System.Windows.Forms;
+
+namespace Mivotix
+{
+    public class GlobalInfo
+    {
+        #region DataBag
+
+        public bool IsCDViewer = false;
+		public System.Collections.Hashtable netargs;
+
+		public string ServerName = "localhost";
+		public string UseRemoting = "http://localhost/RemoteObject";
+
+		public int AnnotationType = 1;
+
+		public string DefaultLoginID = "pacs";
+
+		public string[] SqlConnect;
+
+		public Mivotix.Data.Table.UsersData usersData;
+		public Mivotix.Data.Table.GroupsData[] groupsData;
+
+		public bool ForceUseRemoting = false;
+
+        #endregion
+
+        // ClientOpt client options
+        public CfgSystem cfgSystem;
+		public CfgClientOpt cfgClientOpt;
+		public CfgClientGui cfgClientGui;
+		public CfgFinderGui cfgFinderGui;
+		public CfgFinderOpt cfgFinderOpt;
+		public CfgSearchGui cfgSearchGui;
+		public CfgSearchOpt cfgSearchOpt;
+		public CfgReportGui cfgReportGui;
+		public CfgReportOpt cfgReportOpt;
+		public CfgExpression cfgExpression;
+		public CfgStorage cfgStorage;
+		public CfgService cfgService;
+		public CfgQRSCU cfgQRSCU;
+		public CfgStoreSCP cfgStoreSCP;
+		public CfgMonitor cfgMonitor;
+		public CfgPrinter cfgPrinter;
+		public MivotixCursor mivotixCursor;
+
+        public GlobalInfo()
+        {
+            if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
+            {
+				try
+				{
+					string url = System.Deployment.Application.ApplicationDeployment.CurrentDeployment.ActivationUri.AbsoluteUri;                   
+					ServerName = GetHostFromURL(url);
+					UseRemoting = UseRemoting.Replace("localhost", ServerName);
+				}
+				catch
+				{
+					UseRemoting = null;
+				}
+            }
+            else
+            {
+                UseRemoting = null;
+            }
+
+			if (ForceUseRemoting)
+			{
+				string ProcessName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
+
+				//³»PCÀÇ DebugÅëÇØ¼­´Â RemotingÀ» »ç¿ëÇÏÁö ¾ÊÀ½.
+				if (ProcessName.Equals("ExClient"))
+				{
+					ServerName = "localhost";
+					UseRemoting = "http://localhost/RemoteObject";
+				}
+			}
+
+			cfgSystem = new CfgSystem(this);
+			
+			// SqlConnect, CfgGeneral.xml ÀÌ ·ÎµåµÇ¾ú´Ù.
+			SqlConnect = cfgSystem.SqlConnect;
+
+			mivotixCursor = new MivotixCursor();
+        }
+
+		public void Load()
+		{
+			cfgStorage = new CfgStorage(this);
+			cfgService = new CfgService(this);
+			cfgQRSCU = new CfgQRSCU(this);
+			cfgStoreSCP = new CfgStoreSCP(this);
+			cfgMonitor = new CfgMonitor(this);
+			cfgPrinter = new CfgPrinter(this);
+
+			// login completed
+			if(usersData != null)
+			{
+				cfgClientGui = new CfgClientGui(this);
+				cfgClientOpt = new CfgClientOpt(this);
+				cfgSearchGui = new CfgSearchGui(this);
+				cfgSearchOpt = new CfgSearchOpt(this);
+				cfgFinderGui = new CfgFinderGui(this);
+				cfgFinderOpt = new CfgFinderOpt(this);
+				cfgReportGui = new CfgReportGui(this);
+				cfgReportOpt = new CfgReportOpt(this);
+				cfgExpression = new CfgExpression(this);
+			}
+		}
+
+		public string GetHostFromURL(string url)
+		{
+			string http = "http://";
+			int pos = url.IndexOf(http);
+			if (pos != 0)
+			{
+				return "";
+			}
+
+			url = url.Substring(http.Length);
+			pos = url.IndexOf("/");
+			if (pos < 0)
+			{
+				return url;
+			}
+			url = url.Substring(0, pos);
+
+			return url;
+		}
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mivotix.Remoting
+{
+	class SqlRisSend
+	{
+		public SqlRisSend()
+		{
+		}
+	}
+}
