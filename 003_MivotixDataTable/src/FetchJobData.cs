@@ -1,5 +1,5 @@
 using Mivotix.Data;
-using Mivotix.Data.SqlClientEx;
+using SqlClientEx;
 using System.Data.SqlClient;
 
 namespace Mivotix.Data.Table

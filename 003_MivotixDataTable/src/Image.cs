@@ -1,5 +1,5 @@
 using Mivotix.Data;
-using Mivotix.Data.SqlClientEx;
+using SqlClientEx;
 using System;
 using System.Data;
 using System.Data.SqlClient;

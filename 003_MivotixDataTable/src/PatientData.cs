@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlTypes;
-using Mivotix.Data.SqlClientEx;
+using SqlClientEx;
 using Mivotix.Data.Table;
 
 namespace Mivotix.Data.Table

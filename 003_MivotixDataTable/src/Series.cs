@@ -1,6 +1,6 @@
 using System.Data;
 using System.Reflection;
-using Mivotix.Data.SqlClientEx;
+using SqlClientEx;
 
 namespace Mivotix.Data.Table
 {

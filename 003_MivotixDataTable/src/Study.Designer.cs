@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlTypes;
-using Mivotix.Data.SqlClientEx;
+using SqlClientEx;
 using System.Reflection;
 
 namespace Mivotix.Data.Table

@@ -1,5 +1,5 @@
 using System.Data;
-using Mivotix.Data.SqlClientEx;
+using SqlClientEx;
 
 namespace Mivotix.Data.Table
 {

@@ -1,5 +1,5 @@
 using System.Collections;
-using Mivotix.Data.SqlClientEx;
+using SqlClientEx;
 
 namespace Mivotix.Data.Table
 {

@@ -10,7 +10,7 @@ using System.Runtime.Remoting.Channels.Http;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Runtime.Serialization.Formatters;
 
-using Mivotix.Data.SqlClientEx;
+using SqlClientEx;
 using Mivotix.Data.Table;
 using Mivotix.Dicom;
 using Mivotix.Dicom.Data;
