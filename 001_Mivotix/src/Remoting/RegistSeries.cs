@@ -4,9 +4,6 @@ using SqlClientEx;
 using Mivotix.Data.Table;
 
 using Mivotix.Dicom.Data;
-using Mivotix.Dicom.Data.Dictionary;
-using Mivotix.Dicom.Data.Map;
-using Mivotix.Dicom.Data.Values;
 using Mivotix.Dicom.Util;
 using Mivotix.Dicom.Data.Decode;
 

@@ -4,7 +4,6 @@ using System.IO;
 using Mivotix.Trace;
 using Mivotix.Dicom;
 using Mivotix.Dicom.Data;
-using Mivotix.Dicom.Encoder;
 using Mivotix.Dicom.Util;
 using SqlClientEx;
 
