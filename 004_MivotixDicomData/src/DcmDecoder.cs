@@ -137,11 +137,11 @@ namespace Mivotix.Dicom.Data
 
             if (i_BitsAllocated == 16)
             {
-                nBytesPerSample = 2;
+                nBytesPerSample = 2 * SamplesPerPixel;
             }
             else if (i_BitsAllocated == 12)
             {
-                nBytesPerSample = 2 ;
+                nBytesPerSample = 2 * SamplesPerPixel;
             }
             else if (i_BitsAllocated == 8)
             {
@@ -175,11 +175,11 @@ namespace Mivotix.Dicom.Data
 
             if (i_BitsAllocated == 16)
             {
-                nBytesPerSample = 2;
+                nBytesPerSample = 2 * SamplesPerPixel;
             }
             else if (i_BitsAllocated == 12)
             {
-                nBytesPerSample = 2 ;
+                nBytesPerSample = 2 * SamplesPerPixel;
             }
             else if (i_BitsAllocated == 8)
             {
