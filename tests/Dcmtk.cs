@@ -43,3 +43,49 @@ public static class Dcmtk
 		return path;
 	}
 }
+
+/// <summary>A dcmtk network peer (dcmqrscp, dcmprscp) on a free loopback port, stopped on Dispose.</summary>
+public class Peer : IDisposable
+{
+	public readonly int Port;
+	public readonly string Dir;
+	Process process;
+
+	/// <summary>cfg is a file in tests/data with @PORT@, @DIR@ and @DB@ placeholders.</summary>
+	public Peer(string cfg, string tool, string argsBeforePort, bool portArg)
+	{
+		Port = FreePort();
+		Dir = Dcmtk.TempDir();
+		foreach (string d in new[] { "db", "spool", "lut" }) Directory.CreateDirectory(Path.Combine(Dir, d));
+		string cfgPath = Path.Combine(Dir, cfg);
+		File.WriteAllText(cfgPath, File.ReadAllText(Dcmtk.Data(cfg)).Replace("@PORT@", Port.ToString())
+			.Replace("@DIR@", Dir).Replace("@DB@", Path.Combine(Dir, "db")));
+		ProcessStartInfo si = new ProcessStartInfo(tool, "-c " + cfgPath + " " + argsBeforePort + (portArg ? " " + Port : ""));
+		si.UseShellExecute = false;
+		si.RedirectStandardOutput = true;
+		si.RedirectStandardError = true;
+		process = Process.Start(si);
+		process.BeginOutputReadLine();
+		process.BeginErrorReadLine();
+		for (int i = 0; i < 100; i++)
+		{
+			try { new System.Net.Sockets.TcpClient("127.0.0.1", Port).Close(); return; }
+			catch { System.Threading.Thread.Sleep(100); }
+		}
+		throw new Exception(tool + " did not start");
+	}
+
+	public static int FreePort()
+	{
+		System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	public void Dispose()
+	{
+		try { process.Kill(); process.WaitForExit(); } catch { }
+	}
+}

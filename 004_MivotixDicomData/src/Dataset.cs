@@ -760,7 +760,7 @@ namespace Mivotix.Dicom.Data
         /// <summary>
         /// VR由方法决定。null为空值，奇数长度用空格（UI为0）填充
         /// </summary>
-        private void PutText(uint tag, string vr, string value)
+        internal void PutText(uint tag, string vr, string value)
         {
             int v = VR(vr);
             byte[] b = (IsCharsetVR(v) ? Charset() : Latin1).GetBytes(value ?? "");
