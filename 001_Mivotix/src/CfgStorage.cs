@@ -7,7 +7,7 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 
-using Mivotix.Util;
+using static Mivotix.Util;
 using Mivotix.Remoting;
 
 namespace Mivotix

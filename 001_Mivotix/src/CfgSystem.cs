@@ -97,8 +97,8 @@ namespace Mivotix
 				// string. Any type other than the three handled here yields null, not an array.
 				int data_source = (int)DBType;
 				string[] sqlConnect = {data_source.ToString(), ""};
-				if (DBType == SqlConnectionEx.SQLTYPE.SQLSERVER
-				|| DBType == SqlConnectionEx.SQLTYPE.POSTGRESQL
+				if (DBType == SqlConnectionEx.SQLTYPE.MSSQL2005
+				|| DBType == SqlConnectionEx.SQLTYPE.MSSQL2008
 				)
 				{
 					StringBuilder SQLConnect;
@@ -112,11 +112,11 @@ namespace Mivotix
 					sqlConnect[1] = SQLConnect.ToString();
 					return sqlConnect;
 				}
-				if (DBType == SqlConnectionEx.SQLTYPE.ADO)
+				if (DBType == SqlConnectionEx.SQLTYPE.SQLite)
 				{
 					StringBuilder SQLConnect;
 					SQLConnect = new StringBuilder();
-						// For ADO only DBname is used, as the whole data source; host, user and
+						// For SQLite only DBname is used, as the whole data source; host, user and
 						// password are ignored.
 						SQLConnect.Append("Data Source=" + DBname);
 					sqlConnect[1] = SQLConnect.ToString();

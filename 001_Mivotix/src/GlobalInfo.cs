@@ -47,6 +47,11 @@ namespace Mivotix
 
         public GlobalInfo()
         {
+			// System.Deployment is empty under Mono: the check runs in its own method so that a
+			// missing type ends in the not-deployed branch.
+			try { CheckDeployment(); } catch (TypeLoadException) { UseRemoting = null; }
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			void CheckDeployment() {
             if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
             {
 				try
@@ -64,6 +69,7 @@ namespace Mivotix
             {
                 UseRemoting = null;
             }
+			}
 
 			if (ForceUseRemoting)
 			{

@@ -3,7 +3,6 @@ using System.IO.Compression;
 using System.Text;
 
 using Mivotix.Trace;
-using Mivotix.Util;
 using Mivotix.Dicom.Data;
 using Mivotix.Dicom.Data.Decode;
 using Mivotix.Dicom.Util;

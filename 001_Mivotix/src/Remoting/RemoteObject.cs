@@ -145,7 +145,7 @@ namespace Mivotix.Remoting
 				while((line = sr.ReadLine())!=null)
 				{
 					logs.Add(line);
-					if(logs.Count==LineMax) logs.RemoveAt(0);
+					if(logs.Count>LineMax) logs.RemoveAt(0);
 				} 
 			}
 
@@ -424,11 +424,11 @@ namespace Mivotix.Remoting
 
 			CfgStorage cfg = new CfgStorage(storages);
 			Storage storage = new Storage(conn, cfg);
-			storage.DoStore(tempFile, false , FixPatientIDLength);
+			bool stored = storage.DoStore(tempFile, false , FixPatientIDLength) != null;
 
 			conn.Close();
 
-			return false;
+			return stored;
 		}
 
 		//-------------------------------------------------------------------

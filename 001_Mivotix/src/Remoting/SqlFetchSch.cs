@@ -64,9 +64,13 @@ namespace Mivotix.Remoting
             try
             {
                 SqlBuilder sb = new SqlBuilder(FetchSch.TableName);
-                // No values are added, so the update names only the row id; no other FetchSchData
-                // field reaches the statement.
+                // Fields left null, and a sw of -1, are skipped.
                 sb.AddWhere("AND", FetchSch.FetchSchRowId, data.FetchSchRowId);
+                if (data.sw != -1) sb.AddValues(FetchSch.sw, data.sw);
+                if (data.ScheduleFm != null) sb.AddValues(FetchSch.ScheduleFm, data.ScheduleFm);
+                if (data.ScheduleTo != null) sb.AddValues(FetchSch.ScheduleTo, data.ScheduleTo);
+                if (data.FetchFm != null) sb.AddValues(FetchSch.FetchFm, data.FetchFm);
+                if (data.FetchTo != null) sb.AddValues(FetchSch.FetchTo, data.FetchTo);
                 sqlstr = sb.GetUpdateSQL();
                 int count = 0;
                 // The direct connection is used only when no client is set; otherwise the client
@@ -108,6 +112,11 @@ namespace Mivotix.Remoting
                 // The row id is passed as a where clause even for an insert; the id written back
                 // below is the one the query returns.
                 sb.AddWhere("AND", FetchSch.FetchSchRowId, data.FetchSchRowId);
+                if (data.sw != -1) sb.AddValues(FetchSch.sw, data.sw);
+                if (data.ScheduleFm != null) sb.AddValues(FetchSch.ScheduleFm, data.ScheduleFm);
+                if (data.ScheduleTo != null) sb.AddValues(FetchSch.ScheduleTo, data.ScheduleTo);
+                if (data.FetchFm != null) sb.AddValues(FetchSch.FetchFm, data.FetchFm);
+                if (data.FetchTo != null) sb.AddValues(FetchSch.FetchTo, data.FetchTo);
                 sqlstr = sb.GetInsertSQL();
                 if (client == null && conn != null)
                 {

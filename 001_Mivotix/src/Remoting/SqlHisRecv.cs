@@ -2,7 +2,6 @@ using System.Data.SqlTypes;
 using System.Data.SqlClient;
 using System.Data.Common;
 
-using Mivotix.Util;
 using Mivotix.Data.Table;
 using Mivotix.Trace;
 using SqlClientEx;

@@ -68,8 +68,8 @@ namespace Mivotix.Remoting
                 sb.AddWhere("AND", Users.UserRowId, data.UserRowId);
                 if (data.UserName != null) sb.AddValues(Users.UserName, data.UserName);
                 // UserRole is held as a char array and stored as one string, e.g. {'A','B'} is
-                // written as "AB".
-                if (data.UserRole != null) sb.AddValues(Users.UserRole, new string(data.UserRole));
+                // written as "AB"; unset '\0' flags are stored as '0' (not granted).
+                if (data.UserRole != null) sb.AddValues(Users.UserRole, new string(data.UserRole).Replace('\0', '0'));
                 if (data.GroupList != null) sb.AddValues(Users.GroupList, data.GroupList);
                 if (data.LoginID != null) sb.AddValues(Users.LoginID, data.LoginID);
                 if (data.Password != null) sb.AddValues(Users.Password, data.Password);
@@ -120,7 +120,7 @@ namespace Mivotix.Remoting
                 sb.AddWhere("AND", Users.UserRowId, data.UserRowId);
                 if (data.UserName != null) sb.AddValues(Users.UserName, data.UserName);
                 if (data.GroupList != null) sb.AddValues(Users.GroupList, data.GroupList);
-                if (data.UserRole != null) sb.AddValues(Users.UserRole, new string(data.UserRole));
+                if (data.UserRole != null) sb.AddValues(Users.UserRole, new string(data.UserRole).Replace('\0', '0'));
                 if (data.LoginID != null) sb.AddValues(Users.LoginID, data.LoginID);
                 if (data.Password != null) sb.AddValues(Users.Password, data.Password);
                 if (data.Status != -1) sb.AddValues(Users.Status, data.Status);

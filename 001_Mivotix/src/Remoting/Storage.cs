@@ -79,7 +79,7 @@ namespace Mivotix.Remoting
 				ds.ReadFile(fis, false);
 				fis.Close();
 				fis = null;
-				return DoStore(ds, null, null, null, false, FixPatientIDLength);
+				return DoStore(ds, dcmFile, null, null, false, FixPatientIDLength);
 			} finally {
 				if (fis != null) {
 					fis.Close();
@@ -122,8 +122,8 @@ namespace Mivotix.Remoting
 		}
 		/// <summary>
 		/// Database rows are written inside one transaction. The transaction commits only after the
-		/// file has been placed and the source deleted, and it rolls back on any exception, which
-		/// is then rethrown.
+		/// file has been placed and, when canMove, the source deleted; without canMove the source
+		/// stays where it is. It rolls back on any exception, which is then rethrown.
 		/// </summary>
 		public Dataset DoStore(Dataset ds, string dcmFile, DcmParser parser, DcmEncodeParam encParam,
 			bool canMove, int FixPatientIDLength){
@@ -244,7 +244,7 @@ namespace Mivotix.Remoting
 							DeleteFile(orgpath);
 							// This branch does not check that the move succeeded, unlike the
 							// others.
-							File.Move(dcmFile, orgpath);
+							if (canMove) File.Move(dcmFile, orgpath); else File.Copy(dcmFile, orgpath);
 							break;
 						}
 						case UIDs.ImplicitVRLittleEndian:
@@ -282,7 +282,7 @@ namespace Mivotix.Remoting
 ////////////////////////////////
 //元のdcmを削除する
 ////////////////////////////////
-				DeleteFile(dcmFile);
+				if (canMove) DeleteFile(dcmFile);
 ////////////////////////////////
 //ここまで。
 ////////////////////////////////

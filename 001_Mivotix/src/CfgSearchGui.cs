@@ -1,0 +1,12 @@
+namespace Mivotix
+{
+	/// <summary>
+	/// GlobalInfo.Load で作られる設定。読まれるメンバーはない
+	/// </summary>
+	public class CfgSearchGui
+	{
+		public CfgSearchGui(GlobalInfo globalInfo)
+		{
+		}
+	}
+}
