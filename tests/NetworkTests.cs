@@ -10,7 +10,7 @@ public class NetworkTests
 	/// <summary>dcmqrscp with two studies of patient PID001: 2024-01-02 (CT) and 2025-05-05 (MR).</summary>
 	public static Peer StartPacs()
 	{
-		Peer pacs = new Peer("qr.cfg", "dcmqrscp", "-s", true);
+		Peer pacs = new Peer("qr.cfg", "dcmqrscp", "", true);
 		string dump = File.ReadAllText(Dcmtk.Data("ct.dump"));
 		string second = Path.Combine(pacs.Dir, "mr.dump");
 		File.WriteAllText(second, dump.Replace("20240102", "20250505").Replace("[1.2.3.4", "[1.2.3.5").Replace("ACC001", "ACC002")

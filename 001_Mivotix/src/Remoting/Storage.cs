@@ -186,8 +186,10 @@ namespace Mivotix.Remoting
 //変換テーブルを読み込み、転送構文が一致しているか調べる
 ////////////////////////////////
 				orgpath = storagePath + image.GetImagePath();
-				// The branch is chosen by the file meta transfer syntax. Syntaxes not listed leave
-				// the file unmoved, yet the rows still commit.
+				// The branch is chosen by the file meta transfer syntax: JPEG and the uncompressed
+				// syntaxes other than Explicit VR little endian are stored as RLE, Explicit VR little
+				// endian and RLE are stored as they are. Syntaxes not listed leave the file unmoved,
+				// yet the rows still commit.
 				if (transferSyntaxUID!="") {
 					DcmEncoder enc=new DcmEncoder();
 					DcmDecoder dec=new DcmDecoder();
@@ -239,6 +241,7 @@ namespace Mivotix.Remoting
 							break;
 						}
 						case UIDs.ExplicitVRLittleEndian:
+						case UIDs.RLELossless:
 						{
 							CreateDir(orgpath);
 							DeleteFile(orgpath);
