@@ -358,9 +358,9 @@ namespace Mivotix.Dicom.View
                 }
                 else
                 {
-                    // Without LF, sx moves right by the item width, so the next item on the same
-                    // line lands to the right of the last one rather than further left.
-                    sx += (int)szf.Width;
+                    // Without LF, sx moves left by the item width, so the next item on the same
+                    // line lands to the left of the last one.
+                    sx -= (int)szf.Width;
                 }
             }
             if (font != null)
@@ -479,7 +479,7 @@ namespace Mivotix.Dicom.View
                 }
                 else
                 {
-                    sx += (int)szf.Width;
+                    sx -= (int)szf.Width;
                 }
             }
             if (font != null)

@@ -131,7 +131,7 @@ namespace Mivotix.Dicom.View
 				if(img.LoadStatus == -1) return false;
 
 				// サーバーから読み込み
-				if(img.dcmMode == DcmData.DcmMode.NORMAL)
+				if(img.dcmMode == DcmData.DcmMode.SOLID_SERVER)
 				{
 					// 初期化
 					remote = new RemoteClient(globalInfo.SqlConnect, globalInfo.UseRemoting);

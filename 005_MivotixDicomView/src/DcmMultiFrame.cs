@@ -123,9 +123,9 @@ namespace Mivotix.Dicom.View
                 else
                 {
                     _dcmViewImage.FramesIndex++;
-                    // In plain looping, reaching the end mark wraps straight to the start mark, so
-                    // the frame at the end mark itself is skipped on a forward pass.
-                    if (_dcmViewImage.FramesIndex >= _imgIdxEnd)
+                    // In plain looping, passing the end mark wraps to the start mark, so the frame
+                    // at the end mark itself is shown on a forward pass too.
+                    if (_dcmViewImage.FramesIndex > _imgIdxEnd)
                     {
                         _dcmViewImage.FramesIndex = _imgIdxTop;
                     }

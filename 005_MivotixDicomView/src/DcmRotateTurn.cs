@@ -789,11 +789,9 @@ namespace Mivotix.Dicom.View
             {
                 if (KernelConvolutionSpacing.Length == 2)
                 {
-                    // KernelConvolutionSpacing refers to the same array as
-                    // dcmDataImage.PixelSpacing, so this line changes the value the next line
-                    // reads.
-                    KernelConvolutionSpacing[0] = dcmDataImage.PixelSpacing[1];
-                    KernelConvolutionSpacing[1] = dcmDataImage.PixelSpacing[0];
+                    // KernelConvolutionSpacing is the same array as dcmDataImage.PixelSpacing, so
+                    // the two values trade places in place.
+                    System.Array.Reverse(KernelConvolutionSpacing);
                 }
             }
 
@@ -1060,8 +1058,7 @@ namespace Mivotix.Dicom.View
             {
                 if (KernelConvolutionSpacing.Length == 2)
                 {
-                    KernelConvolutionSpacing[0] = dcmDataImage.PixelSpacing[1];
-                    KernelConvolutionSpacing[1] = dcmDataImage.PixelSpacing[0];
+                    System.Array.Reverse(KernelConvolutionSpacing);
                 }
             }
 
@@ -1197,8 +1194,7 @@ namespace Mivotix.Dicom.View
             {
                 if (KernelConvolutionSpacing.Length == 2)
                 {
-                    KernelConvolutionSpacing[0] = dcmDataImage.PixelSpacing[1];
-                    KernelConvolutionSpacing[1] = dcmDataImage.PixelSpacing[0];
+                    System.Array.Reverse(KernelConvolutionSpacing);
                 }
             }
 
@@ -1334,8 +1330,7 @@ namespace Mivotix.Dicom.View
             {
                 if (KernelConvolutionSpacing.Length == 2)
                 {
-                    KernelConvolutionSpacing[0] = dcmDataImage.PixelSpacing[1];
-                    KernelConvolutionSpacing[1] = dcmDataImage.PixelSpacing[0];
+                    System.Array.Reverse(KernelConvolutionSpacing);
                 }
             }
 

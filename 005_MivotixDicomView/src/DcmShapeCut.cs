@@ -65,7 +65,7 @@ namespace Mivotix.Dicom.View
 			// _P[0] holds the first click and _P[1] the second. The rectangle is built from _P[0]
 			// with size _P[1] minus _P[0], so the handle edits below treat _P[0] as top-left.
 			_P = new PointF[2];
-			_TYPE = EDIT_SHAPE_TYPE.CUT;
+			_TYPE = SHAPE_TYPE.SHAPE_CUT;
 			DcmPutXML(shape);
 		}
 

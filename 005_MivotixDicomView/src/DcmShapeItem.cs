@@ -50,6 +50,30 @@ namespace Mivotix.Dicom.View
 		/// <summary>텍스트</summary>
 		public const int TypeDrawingText      = 160;
 
+		/// <summary> DcmShape.Function 의 도형 종류 (Type 코드와 같은 값)</summary>
+		public static class SHAPE_TYPE
+		{
+			public const int SHAPE_NONE          = TypeNone;
+			public const int SELECT_NONE         = TypePointer;
+			public const int SHAPE_CUT           = TypeCut;
+			public const int MEASURE_DISTANCE    = TypeMeasureDistance;
+			public const int MEASURE_AREA        = TypeMeasureArea;
+			public const int MEASURE_ROI_CIRCLE  = TypeMeasureRoiCircle;
+			public const int MEASURE_ROI_POINT   = TypeMeasureRoiPoint;
+			public const int MEASURE_ROI_POLYGON = TypeMeasureRoiPolygon;
+			public const int MEASURE_ROI_RECT    = TypeMeasureRoiRect;
+			public const int MEASURE_CTR         = TypeMeasureCTR;
+			public const int MEASURE_RATIO_LINE  = TypeMeasureRatioLine;
+			public const int MEASURE_ANGLE_3     = TypeMeasureAngle3;
+			public const int MEASURE_ANGLE_4     = TypeMeasureAngle4;
+			public const int DRAWING_LINE        = TypeDrawingLine;
+			public const int DRAWING_ARROW       = TypeDrawingArrow;
+			public const int DRAWING_SQUARE      = TypeDrawingSquare;
+			public const int DRAWING_CIRCLE      = TypeDrawingCircle;
+			public const int DRAWING_POLYGON     = TypeDrawingPolygon;
+			public const int DRAWING_TEXT        = TypeDrawingText;
+		}
+
 		public delegate void OnShapeCompleteEH();
 		/// <summary>도형을 완성 시켰을때 발생 하는 이벤트</summary>
 		public event OnShapeCompleteEH OnShapeComplete;

@@ -492,19 +492,18 @@ namespace Mivotix.Dicom.View
         }
 
         /// <summary>
-        /// The label always shows the acute angle between the two direction vectors, from 0 to 90.
-        /// Example: (10,0) and (10,10) give cos 0.707, which is 45 degrees; a supplement of 135
-        /// also shows "45°".
+        /// The label shows the angle at the vertex between the vectors to the first and the last
+        /// point, from 0 to 180. Example: (10,0) and (10,10) give cos 0.707, which is 45 degrees.
         /// </summary>
         public void CalcMeasure()
         {
-            int alpha, alpha1, angle;
+            int alpha, angle;
 
             string range = "";
             string unit = "°";
 
-            double ax = (this._P[1].X - this._P[0].X);
-            double ay = (this._P[1].Y - this._P[0].Y);
+            double ax = (this._P[0].X - this._P[1].X);
+            double ay = (this._P[0].Y - this._P[1].Y);
 
             double bx = (this._P[3].X - this._P[2].X);
             double by = (this._P[3].Y - this._P[2].Y);
@@ -520,28 +519,8 @@ namespace Mivotix.Dicom.View
             // The cast truncates, so 44.9 degrees shows as 44.
             alpha = (int)(rad * 180 / Math.PI);
 
-            // A pair of lines forms two angles that add up to 180; the smaller one is kept.
-            alpha1 = 180 - alpha;
-
-            if (alpha < alpha1)
-            {
-                range = alpha.ToString();
-            }
-            else
-            {
-                range = alpha1.ToString();
-            }
-
-            if (alpha < alpha1)
-            {
-                angle = alpha;
-            }
-            else
-            {
-                angle = alpha1;
-            }
-
-            // This overwrites the string built above, with the degree sign added.
+            // The angle at the vertex, from 0 to 180.
+            angle = alpha;
             range = angle.ToString() + unit;
 
             _TEXT = range.ToString();

@@ -57,9 +57,10 @@ public class DcmShapeMeasureCTR : DcmShapeItem {
 			_P[6] = this.PointToImage(e.X, DrawingArea.Y+20);
 			_P[7] = this.PointToImage(e.X, DrawingArea.Y+DrawingArea.Height-20);
 			_STAT = EVENT_STATUS.COMPLETE;
-			// The label starts centred near the bottom of the drawing area. Its width and height
-			// are replaced on every Draw by the measured text size.
-			_TEXT_RECT = new RectangleF((DrawingArea.Width-100)/2, DrawingArea.Height-40, 100, 25);
+			// The label starts centred near the bottom of the drawing area, kept in image
+			// coordinates like the lines. Its width and height are replaced on every Draw by the
+			// measured text size.
+			_TEXT_RECT = new RectangleF(this.PointToImage((DrawingArea.Width-100)/2, DrawingArea.Height-40), new SizeF(100, 25));
 			// The text is computed before ShapeComplete so the finished shape already carries its
 			// value.
 			CalcMeasure();

@@ -545,7 +545,7 @@ namespace Mivotix.Dicom.View
 			// lose up to one pixel.
 			RectangleF  rect      = new RectangleF(_P[0].X, _P[0].Y, _P[1].X - _P[0].X, _P[1].Y - _P[0].Y);
 			DcmDataImage inputImage = dcmViewImage.GetImageData();
-			Hashtable   items     = DcmShapeMeasureROI.ROI(dcmViewImage.globalInfo, inputImage, 0, (int)rect.Left, (int)rect.Top, (int)rect.Width, (int)rect.Height, true);
+			Hashtable   items     = DcmShapeMeasureROI.ROI(dcmViewImage.globalInfo, inputImage, dcmViewImage.FramesIndex, (int)rect.Left, (int)rect.Top, (int)rect.Width, (int)rect.Height, true);
 
 			if (items == null)
 			{

@@ -430,7 +430,7 @@ namespace Mivotix.Dicom.View
             RectangleF r1 = new RectangleF(x0 - r0, y0 - r0, r0 * 2, r0 * 2);
 
             DcmDataImage cur = this.dcmViewImage.GetImageData();
-            Hashtable info = Mivotix.Dicom.View.DcmShapeMeasureROI.ROI(this.dcmViewImage.globalInfo, cur, 0, (int)r1.Left, (int)r1.Top, (int)r1.Width, (int)r1.Height, true);
+            Hashtable info = Mivotix.Dicom.View.DcmShapeMeasureROI.ROI(this.dcmViewImage.globalInfo, cur, this.dcmViewImage.FramesIndex, (int)r1.Left, (int)r1.Top, (int)r1.Width, (int)r1.Height, true);
 
             // When the ROI routine returns null, the previous label text is kept.
             if (info == null)

@@ -437,7 +437,7 @@ public class DcmShapeMeasureRoiPolygon : DcmShapeItem {
         {
             _P[i] = new Point((int)this._P[i].X, (int)this._P[i].Y);
         }
-        Hashtable param = DcmShapeMeasureROI.ROI(dcmViewImage.globalInfo, _ImageBuffer, 0, _P);
+        Hashtable param = DcmShapeMeasureROI.ROI(dcmViewImage.globalInfo, _ImageBuffer, dcmViewImage.FramesIndex, _P);
         // When no statistics are returned the previous label text is kept.
         if(param == null) return;
         // Area uses the floating-point vertices and the pixel spacing, not the truncated ones.

@@ -569,7 +569,7 @@ namespace Mivotix.Dicom.View
 			DcmDataImage di = dcmViewImage.GetImageData();
 			// The float corners are truncated to whole pixels. For example, a left edge of 10.7
 			// samples from column 10, and a width of 20.9 becomes 20.
-			Hashtable ht = DcmShapeMeasureROI.ROI(dcmViewImage.globalInfo, di, 0, (int)rect.Left, (int)rect.Top, (int)rect.Width, (int)rect.Height, false );
+			Hashtable ht = DcmShapeMeasureROI.ROI(dcmViewImage.globalInfo, di, dcmViewImage.FramesIndex, (int)rect.Left, (int)rect.Top, (int)rect.Width, (int)rect.Height, false );
 			// When no statistics come back, the previous text is kept.
 			if(ht==null)return;
 			_TEXT = 

@@ -85,9 +85,8 @@ namespace Mivotix.Dicom.View
 			DcmViewImage viewImage = (DcmViewImage)this.MemberwiseClone();
 			viewImage._Location = new PointF(_Location.X,_Location.Y);      //ディープコピー 
 			viewImage._OrgPoint = new PointF(_OrgPoint.X,_OrgPoint.Y);      //ディープコピー 
-			// This assigns into the shared DcmShapeItems object, so the original also ends up
-			// holding the cloned list; only the shape items themselves are copied.
-			viewImage.dcmShapeItems.items = GetCloneShapeList();            //ディープコピー 
+			// The copy gets its own DcmShapeItems holding copies of the shape items.
+			viewImage.dcmShapeItems = dcmShapeItems.Clone();            //ディープコピー 
 			return viewImage;   //作成したコピーを返す 
 		}
 		/// <summary>形状リストを取得する</summary>

@@ -434,11 +434,10 @@ namespace Mivotix.Dicom.View
             float l2y1 = this._P[2].Y;
             float l2x2 = this._P[3].X;
             float l2y2 = this._P[3].Y;
-            // Both lengths are rounded up by 0.5 before dividing, so a zero-length first line
-            // still gives l1 = 0.5 and the label never shows a division by zero; e.g. lengths
-            // 3-4-5 and 10 give 10.5/5.5, shown as 1:1.91.
-            float l1 = (float)(Math.Sqrt((l1x2 - l1x1) * (l1x2 - l1x1) + (l1y2 - l1y1) * (l1y2 - l1y1)) + 0.5);
-            float l2 = (float)(Math.Sqrt((l2x2 - l2x1) * (l2x2 - l2x1) + (l2y2 - l2y1) * (l2y2 - l2y1)) + 0.5);
+            // Both lengths are rounded to whole pixels before dividing; e.g. lengths 5 and 10 are
+            // shown as 1:2.00.
+            float l1 = (int)(Math.Sqrt((l1x2 - l1x1) * (l1x2 - l1x1) + (l1y2 - l1y1) * (l1y2 - l1y1)) + 0.5);
+            float l2 = (int)(Math.Sqrt((l2x2 - l2x1) * (l2x2 - l2x1) + (l2y2 - l2y1) * (l2y2 - l2y1)) + 0.5);
 
             // The label reads "1:" followed by line 2's length over line 1's, to two decimals; the
             // text rectangle is resized from this string on the next Draw.
