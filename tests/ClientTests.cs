@@ -154,7 +154,7 @@ public class ClientTests
 				Assert.Equal(1500f, fg.functinWWWC[3].ww);
 				break;
 			case "CfgFinderOpt":
-				CfgBase.AnnotationInfo ann = new CfgBase.AnnotationInfo("CT");
+				CfgBase.AnnotationInfo ann = new CfgBase.AnnotationInfo("MR");
 				CfgBase.AnnotationSub sub = new CfgBase.AnnotationSub();
 				sub.tag = 0x00100010;
 				sub.color = Color.FromArgb(255, 1, 2, 3);
@@ -168,10 +168,10 @@ public class ClientTests
 				gi.cfgFinderOpt.ToolBarInfo.Add(new CfgBase.ButtonInfo("BtnFit", true));
 				gi.cfgFinderOpt.Save();
 				CfgFinderOpt fo = new CfgFinderOpt(gi);
-				CfgBase.AnnotationSub sb = fo.FindAnnotationInfo("CT").TopLeft.Single();
+				CfgBase.AnnotationSub sb = fo.FindAnnotationInfo("MR").TopLeft.Single();
 				Assert.Equal(0x00100010u, sb.tag);
 				Assert.Equal(Color.FromArgb(255, 1, 2, 3), sb.color);
-				Assert.Empty(fo.FindAnnotationInfo("CT").Other);
+				Assert.Empty(fo.FindAnnotationInfo("MR").Other);
 				Assert.Equal(3, fo.FindSeriesLayoutInfo(1280, 1024, "CT", 1).Col);
 				Assert.True(((CfgBase.ButtonInfo)fo.ToolBarInfo[0]).Enable);
 

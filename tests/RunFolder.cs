@@ -23,8 +23,8 @@ public static class RunFolder
 				foreach (string d in new[] { "bin", "log", "storage", "tmp", "rgb", "etc/users", "etc/client" })
 					Directory.CreateDirectory(Path.Combine(dir, d));
 				string etc = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "etc");
-				foreach (string f in Directory.GetFiles(etc))
-					File.Copy(f, Path.Combine(dir, "etc", Path.GetFileName(f)));
+				foreach (string f in Directory.GetFiles(etc, "*", SearchOption.AllDirectories))
+					File.Copy(f, Path.Combine(dir, "etc", f.Substring(etc.Length + 1)), true);
 				Dcmtk.Run("sh", "-c \"sqlite3 " + Path.Combine(dir, "mivotix.db") + " < " + Path.Combine(etc, "schema.sql") + "\"");
 				Environment.CurrentDirectory = Path.Combine(dir, "bin");
 				root = dir;

@@ -393,8 +393,7 @@ namespace Mivotix.Dicom.View
 				int backup=rotateTurn;
 				rotateTurn=0;
 				// The reloaded pixels are unrotated: the original size (and spacing) go back before the turn is applied again.
-				if (backup != 0) { Rows=RowsOrg; Columns=ColumnsOrg; }
-				if ((backup == DcmRotateTurn.ModeR90 || backup >= DcmRotateTurn.ModeR270) && PixelSpacing != null && PixelSpacing.Length == 2) Array.Reverse(PixelSpacing);
+				if (dataset != null) { Rows=RowsOrg; Columns=ColumnsOrg; PixelSpacing=dataset.GetFloats((uint)DcmTag.PixelSpacing); }
 				RotateTurn(FrameIndex, backup);
 			}
 
@@ -466,8 +465,7 @@ namespace Mivotix.Dicom.View
 					int backup=rotateTurn;
 					rotateTurn=0;
 					// The reloaded pixels are unrotated: the original size (and spacing) go back before the turn is applied again.
-					if (backup != 0) { Rows=RowsOrg; Columns=ColumnsOrg; }
-					if ((backup == DcmRotateTurn.ModeR90 || backup >= DcmRotateTurn.ModeR270) && PixelSpacing != null && PixelSpacing.Length == 2) Array.Reverse(PixelSpacing);
+					if (dataset != null) { Rows=RowsOrg; Columns=ColumnsOrg; PixelSpacing=dataset.GetFloats((uint)DcmTag.PixelSpacing); }
 					RotateTurn(FrameIndex, backup);
 				}
 

@@ -161,7 +161,7 @@ namespace Mivotix.Dicom.View
 					try
 					{
 						// In this mode any exception marks the image as failed and sets a message.
-						// In NORMAL mode, exceptions reach the caller and LoadStatus is left
+						// In SOLID_SERVER mode, exceptions reach the caller and LoadStatus is left
 						// unchanged.
 						remote = new RemoteClient(globalInfo.SqlConnect, globalInfo.UseRemoting);
 

@@ -59,8 +59,7 @@ namespace Mivotix.Dicom.View
 					img.LoadPixcelData(globalInfo, frame);
 					int backup = img.rotateTurn;
 					img.rotateTurn = 0;
-					if (backup != 0) { img.Rows = img.RowsOrg; img.Columns = img.ColumnsOrg; }
-					if ((backup == DcmRotateTurn.ModeR90 || backup >= DcmRotateTurn.ModeR270) && img.PixelSpacing != null && img.PixelSpacing.Length == 2) Array.Reverse(img.PixelSpacing);
+					if (img.dataset != null) { img.Rows = img.RowsOrg; img.Columns = img.ColumnsOrg; img.PixelSpacing = img.dataset.GetFloats((uint)Mivotix.Dicom.Data.DcmTag.PixelSpacing); }
 					img.RotateTurn(frame, backup);
 					reloaded = true;
 				}
