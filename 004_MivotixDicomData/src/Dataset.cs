@@ -6,6 +6,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Text;
 using Mivotix.Dicom.Util;
+using Mivotix.Dicom.Dict;
 
 namespace Mivotix.Dicom.Data
 {
@@ -120,23 +121,18 @@ namespace Mivotix.Dicom.Data
 
         internal static int VR(string vr)
         {
-            return (vr[0] << 8) | vr[1];
+            return VRs.Pack(vr);
         }
 
         private static bool IsVR(int vr, string list)
         {
-            for (int i = 0; i + 1 < list.Length; i += 3)
-            {
-                if (VR(list.Substring(i, 2)) == vr)
-                    return true;
-            }
-            return false;
+            return VRs.In(vr, list);
         }
 
         /// <summary>Explicit VR时长度字段为4字节的VR</summary>
         internal static bool IsLongVR(int vr)
         {
-            return IsVR(vr, "OB OW OF SQ UT UN OD OL OV SV UV UC UR");
+            return !VRs.IsLengthField16Bit(vr);
         }
 
         private static bool IsBinaryVR(int vr)

@@ -63,12 +63,12 @@ namespace Mivotix.Dicom.Dict
     /// </summary>
     public static class VRs
     {
-        private static int Pack(string vr)
+        internal static int Pack(string vr)
         {
             return (vr[0] << 8) | vr[1];
         }
 
-        private static bool In(int vr, string list)
+        internal static bool In(int vr, string list)
         {
             for (int i = 0; i + 1 < list.Length; i += 3)
             {
