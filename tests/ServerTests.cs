@@ -87,6 +87,20 @@ public class ServerTests
 	}
 
 	[Fact]
+	public void ImportStoresAndLeavesTheSource()
+	{
+		GlobalInfo gi = RunFolder.Login();
+		SqlConnectionEx conn = RunFolder.Open(gi);
+		string source = Path.Combine(Dcmtk.TempDir(), "import.dcm");
+		File.WriteAllBytes(source, Image("I1", "1", "1", "evr"));
+		Assert.NotNull(new Storage(conn, gi.cfgStorage).DoImport(source, 0));
+		Assert.True(File.Exists(source));
+		ImageData key = new ImageData();
+		key.StudyRowId = Study(conn, "I1").StudyRowId;
+		Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(Stored(new SqlImage(conn).Select(key).Single().ImagePath)));
+	}
+
+	[Fact]
 	public void DicomdirStorageAndFileJobsOnAStoredStudy()
 	{
 		GlobalInfo gi = RunFolder.Login();
@@ -234,9 +248,20 @@ public class ServerTests
 		Assert.Equal("F", rc.ExecuteReaderEx("select PatientSex from Patient where PatientRowId=" + id, 0).Values[0][0]);
 
 		SqlConnectionEx conn = RunFolder.Open(gi);
+		SqlPatient patients = new SqlPatient(rc);
 		PatientData pq = new PatientData();
 		pq.PatientID = "P9";
-		Assert.Equal("Nine", new SqlPatient(rc).Select(pq, null).Single().PatientName);
+		PatientData nine = patients.Select(pq, null).Single();
+		Assert.Equal("Nine", nine.PatientName);
+		PatientData ten = new PatientData();
+		ten.PatientID = "P10";
+		ten.PatientName = "Ten";
+		Assert.Equal(1, patients.Insert(ten));
+		nine.PatientName = "Nine^Updated";
+		Assert.Equal(1, patients.Update(nine));
+		Assert.Equal("Nine^Updated", patients.Select(pq, null).Single().PatientName);
+		Assert.Equal(1, patients.Delete(nine));
+		Assert.Null(patients.Select(pq, null));
 
 		rc.StoreDicomFile(gi.cfgStorage, Image("T1", "1", "1", "evr"), 0);
 		StudyData study = Study(conn, "T1");
@@ -247,6 +272,20 @@ public class ServerTests
 		Assert.True(sqlStudy.Unlock(study.StudyRowId, 5, false));
 		Assert.Equal(study.StudyPath, sqlStudy.GetKeyImagePath("PID001", study.StudyPath));
 		Assert.Equal(study.StudyPath, sqlStudy.GetKeyImagePath("PID001", "other"));
+		SeriesData skey = new SeriesData();
+		skey.StudyRowId = study.StudyRowId;
+		SeriesData series = new SqlSeries(rc).Select(skey, 0).Single();
+		series.SeriesDescription = "AXIAL";
+		Assert.Equal(1, new SqlSeries(rc).Update(series));
+		Assert.Equal("AXIAL", new SqlSeries(conn).Select(skey, 0).Single().SeriesDescription);
+		ImageData ikey = new ImageData();
+		ikey.StudyRowId = study.StudyRowId;
+		ImageData image = new SqlImage(rc).Select(ikey).Single();
+		ImageData change = new ImageData();
+		change.ImageRowId = image.ImageRowId;
+		change.ImageType = "DERIVED";
+		Assert.Equal(1, new SqlImage(rc).Update(change));
+		Assert.Equal("DERIVED", new SqlImage(conn).Select(ikey).Single().ImageType);
 
 		SqlUsers users = new SqlUsers(conn);
 		UsersData user = new UsersData();

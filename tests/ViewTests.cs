@@ -414,6 +414,7 @@ public class ViewTests
 			Ct(dir, "s1i1.dcm", instance: "1"), Ct(dir, "s2i1.dcm", series: "2", instance: "1") });
 		std.SortSeries();
 		Assert.Equal(new[] { "1", "2" }, std.DcmDataSeriesList.Select(s => s.SeriesNumber));
+		Assert.Equal("CT 2024/01/02 10:15:00 ", std.ToString());
 		DcmDataSeries s1 = std.DcmDataSeriesList[0];
 		s1.SortImage(DcmImageSort.SORT_TYPE.INSTANCE_NUMBER);
 		Assert.Equal(new[] { "1", "3" }, s1.DcmDataImageList.Select(i => i.InstanceNumber));
