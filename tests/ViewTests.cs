@@ -105,7 +105,7 @@ public class ViewTests
 		DcmDataImage img = std.DcmDataSeriesList[0].DcmDataImageList[0];
 		Assert.Equal(1, img.LoadStatus);
 		Assert.Equal(new[] { 48, 64 }, new[] { img.Rows, img.Columns });
-		Assert.Equal(UIDs(), img.TransferSyntaxUID);
+		Assert.Equal(Mivotix.Dicom.Data.UIDs.ExplicitVRLittleEndian, img.TransferSyntaxUID);
 		File.WriteAllText(Path.Combine(dir, "notes.txt"), "x");
 		Assert.Null(data.AddData(Path.Combine(dir, "notes.txt")));
 
@@ -122,8 +122,6 @@ public class ViewTests
 		Assert.True(DcmImageLoader.LoadImage(images[1], 0, gi));
 		Assert.Equal(48 * 64 * 2, images[1].PixelList[0].PixelData.Length);
 	}
-
-	static string UIDs() { return Mivotix.Dicom.Data.UIDs.ExplicitVRLittleEndian; }
 
 	[Fact]
 	public void OpenStoredStudyFromServer()

@@ -371,14 +371,6 @@ namespace Mivotix.Dicom.Data
         public void WriteFile(Stream stream, DcmEncodeParam param)
         {
             FileMetaInfo meta = _fileMetaInfo;
-            if (meta == null)
-            {
-                meta = new FileMetaInfo();
-                meta.PutOB(Tags.FileMetaInformationVersion, new byte[] { 0, 1 });
-                meta.PutUI(Tags.MediaStorageSOPClassUID, GetString((uint)DcmTag.SOPClassUID, ""));
-                meta.PutUI(Tags.MediaStorageSOPInstanceUID, GetString((uint)DcmTag.SOPInstanceUID, ""));
-                meta.PutUI(Tags.TransferSyntaxUID, param != null ? param.uid : UIDs.ExplicitVRLittleEndian);
-            }
             DcmDecodeParam sx = param;
             if (sx == null)
                 sx = DcmDecodeParam.ValueOf(meta.GetString(Tags.TransferSyntaxUID, UIDs.ExplicitVRLittleEndian));
