@@ -157,8 +157,17 @@ public class DicomDataTests
 		Assert.Contains("(0028,0010) US 4", dump);
 		Assert.DoesNotContain("(7fe0,0010)", dump);
 
-		Assert.Equal(0, new DcmModify(new DcmModifyTags()).ModifyToFile(ivr, ivr));
-		Assert.Equal(4, Load(ivr).GetInt(HexTags.Rows, 0));
+		DcmModifyTags tags = new DcmModifyTags();
+		tags.Add(Tags.PatientName, "Roe^Jane");
+		tags.Add(HexTags.Rows, "2");
+		tags.Add(Tags.AccessionNumber, null);
+		Assert.Equal(0, new DcmModify(tags).ModifyToFile(ivr, outPath));
+		dump = Dcmtk.Run("dcmdump", outPath);
+		Assert.Contains("Little Endian Implicit", dump);
+		Assert.Contains("(0010,0010) PN [Roe^Jane]", dump);
+		Assert.Contains("(0028,0010) US 2", dump);
+		Assert.DoesNotContain("(0008,0050)", dump);
+		Assert.Contains("(7fe0,0010) OW 0001\\0002", dump);
 		Assert.Equal(1, new DcmModify(new DcmModifyTags()).ModifyToFile(Path.Combine(dir, "none.dcm"), outPath));
 	}
 }

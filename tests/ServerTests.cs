@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Mivotix;
 using Mivotix.Data.Table;
 using Mivotix.Dicom.Data;
@@ -81,6 +82,7 @@ public class ServerTests
 		Assert.Equal(new[] { UIDs.ExplicitVRLittleEndian, UIDs.RLELossless, UIDs.RLELossless, UIDs.RLELossless },
 			images.Select(i => Xfer(Stored(i.ImagePath))));
 		Assert.Equal("MONOCHROME2", images[0].PhotometricInterpretation);
+		Assert.Equal(new FileInfo(Stored(images[0].ImagePath)).Length, images[0].FileSize);
 		SeriesData skey = new SeriesData();
 		skey.StudyRowId = study.StudyRowId;
 		Assert.All(new SqlSeries(conn).Select(skey, 0), s => Assert.Equal(2, s.NumberOfImage));
@@ -118,6 +120,10 @@ public class ServerTests
 		foreach (string record in new[] { "PATIENT", "STUDY", "SERIES", "IMAGE" })
 			Assert.Contains("(0004,1430) CS [" + record, dump);
 		Assert.Contains("(0009,1001) CS [" + study.StudyRowId + "]", dump);
+		Assert.Contains("(0008,103e) LO", dump);
+		// one patient: the last root record is the first; neither IMAGE record links to a lower level
+		Assert.Equal(Regex.Match(dump, @"\(0004,1200\) up (\d+)").Groups[1].Value, Regex.Match(dump, @"\(0004,1202\) up (\d+)").Groups[1].Value);
+		Assert.Equal(2, Regex.Matches(dump, @"\(0004,1420\) up 0 ").Count);
 
 		ImageData key = new ImageData();
 		key.StudyRowId = study.StudyRowId;
@@ -141,7 +147,10 @@ public class ServerTests
 		Assert.Equal(4, head.GetInt(HexTags.Rows, 0));
 
 		File.WriteAllText(Stored(study.StudyPath + "dicomdir"), "old");
-		Assert.Equal(0, rc.DcmModifyFile(null, evr, new DcmModifyTags()));
+		DcmModifyTags tags = new DcmModifyTags();
+		tags.Add(Tags.PatientName, "Roe^Jane");
+		Assert.Equal(0, rc.DcmModifyFile(null, evr, tags));
+		Assert.Contains("(0010,0010) PN [Roe^Jane]", Dcmtk.Run("dcmdump", Stored(images[0].ImagePath)));
 		Assert.False(File.Exists(Stored(study.StudyPath + "dicomdir")));
 		Assert.Equal(0, rc.DcmDeleteFile(null, evr));
 		Assert.False(File.Exists(Stored(images[0].ImagePath)));
@@ -202,6 +211,8 @@ public class ServerTests
 			info.FilmSizeID = "8INX10IN";
 			info.ImageDisplayFormat = "STANDARD\\1,1";
 			Assert.Equal(0, rc.DicomPrint(info, new[] { image }));
+			info.FilmSizeID = "NOSUCHSIZE";
+			Assert.Equal(-1, rc.DicomPrint(info, new[] { image }));
 			string sp = Dcmtk.Run("dcmdump", Directory.GetFiles(Path.Combine(printer.Dir, "db"), "SP_*.dcm").Single());
 			Assert.Contains("(2010,0050) CS [8INX10IN]", sp);
 		}
@@ -256,7 +267,11 @@ public class ServerTests
 		PatientData ten = new PatientData();
 		ten.PatientID = "P10";
 		ten.PatientName = "Ten";
+		ten.PatientComments = "Comment";
 		Assert.Equal(1, patients.Insert(ten));
+		pq.PatientID = "P10";
+		Assert.Equal("Comment", patients.Select(pq, null).Single().PatientComments);
+		pq.PatientID = "P9";
 		nine.PatientName = "Nine^Updated";
 		Assert.Equal(1, patients.Update(nine));
 		Assert.Equal("Nine^Updated", patients.Select(pq, null).Single().PatientName);

@@ -184,9 +184,7 @@ namespace Mivotix
 					xmlServerItem.SetAttribute("FetchTime"			,items[no].FetchTime.ToString());
 					xmlServerItem.SetAttribute("FetchFrom"			,items[no].FetchFrom);
 					xmlServerItem.SetAttribute("FetchTo"			,items[no].FetchTo);
-					// Only the first schedule slot is written, so a list split from "a,b" on Load
-					// is saved back as "a" alone.
-					xmlServerItem.SetAttribute("FetchSchdule"		,items[no].FetchSchdule[0]);
+					xmlServerItem.SetAttribute("FetchSchdule"		,string.Join(",", items[no].FetchSchdule));
 					xmlServerItem.SetAttribute("FetchData"			,items[no].FetchData.ToString());
 
 					xmlServerItem.SetAttribute("PastMode"			,items[no].PastMode.ToString());
@@ -194,7 +192,7 @@ namespace Mivotix
 					xmlServerItem.SetAttribute("PastTime"			,items[no].PastTime.ToString());
 					xmlServerItem.SetAttribute("PastFrom"			,items[no].PastFrom);
 					xmlServerItem.SetAttribute("PastTo"				,items[no].PastTo);
-					xmlServerItem.SetAttribute("PastSchdule"		,items[no].PastSchdule[0]);
+					xmlServerItem.SetAttribute("PastSchdule"		,string.Join(",", items[no].PastSchdule));
 					xmlServerItem.SetAttribute("PastData"			,items[no].PastData.ToString());
 
 					xmlServerItem.SetAttribute("IntervalQuery"		,items[no].IntervalQuery.ToString());

@@ -148,12 +148,21 @@ namespace Mivotix
 			//　ルート要素
 			XmlElement root = doc.CreateElement("root");
 			doc.AppendChild(root);
-			// Only the Report element is written, so the AppCall settings in the user file are
-			// replaced by this document.
 			XmlElement nodeReport = doc.CreateElement("Report");
 			nodeReport.SetAttribute("TitleBar", TitleBar ? "true" : "false");
 			nodeReport.SetAttribute("MenuBar", MenuBar ? "true" : "false");
 			root.AppendChild(nodeReport);
+			string[] names = {"BtnTilte", "FileName", "Arguments", "LoginID", "Password"};
+			string[][] calls = {
+				new string[]{AppCall1_BtnTilte, AppCall1_FileName, AppCall1_Arguments, AppCall1_LoginID, AppCall1_Password},
+				new string[]{AppCall2_BtnTilte, AppCall2_FileName, AppCall2_Arguments, AppCall2_LoginID, AppCall2_Password},
+				new string[]{AppCall3_BtnTilte, AppCall3_FileName, AppCall3_Arguments, AppCall3_LoginID, AppCall3_Password}};
+			for (int i = 0; i < calls.Length; i++) {
+				XmlElement nodeAppCall = doc.CreateElement("AppCall" + (i + 1));
+				for (int j = 0; j < names.Length; j++)
+					nodeAppCall.SetAttribute(names[j], calls[i][j]);
+				root.AppendChild(nodeAppCall);
+			}
 			MemoryStream strm = new MemoryStream();
 			doc.Save(strm);
 			byte[] data = strm.ToArray();

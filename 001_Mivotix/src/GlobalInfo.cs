@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace Mivotix
@@ -47,28 +48,14 @@ namespace Mivotix
 
         public GlobalInfo()
         {
-			// System.Deployment is empty under Mono: the check runs in its own method so that a
-			// missing type ends in the not-deployed branch.
-			try { CheckDeployment(); } catch (TypeLoadException) { UseRemoting = null; }
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			void CheckDeployment() {
-            if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
-            {
-				try
-				{
-					string url = System.Deployment.Application.ApplicationDeployment.CurrentDeployment.ActivationUri.AbsoluteUri;                   
-					ServerName = GetHostFromURL(url);
-					UseRemoting = UseRemoting.Replace("localhost", ServerName);
-				}
-				catch
-				{
-					UseRemoting = null;
-				}
-            }
-            else
-            {
-                UseRemoting = null;
-            }
+			// System.Deployment is empty under Mono: a missing type ends in the not-deployed branch.
+			try
+			{
+				CheckDeployment();
+			}
+			catch (TypeLoadException)
+			{
+				UseRemoting = null;
 			}
 
 			if (ForceUseRemoting)
@@ -90,6 +77,28 @@ namespace Mivotix
 
 			mivotixCursor = new MivotixCursor();
         }
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void CheckDeployment()
+		{
+            if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
+            {
+				try
+				{
+					string url = System.Deployment.Application.ApplicationDeployment.CurrentDeployment.ActivationUri.AbsoluteUri;                   
+					ServerName = GetHostFromURL(url);
+					UseRemoting = UseRemoting.Replace("localhost", ServerName);
+				}
+				catch
+				{
+					UseRemoting = null;
+				}
+            }
+            else
+            {
+                UseRemoting = null;
+            }
+		}
 
 		public void Load()
 		{

@@ -760,6 +760,23 @@ namespace Mivotix.Dicom.Data
             Put(new DcmElement(tag, v, b));
         }
 
+        /// <summary>
+        /// 按标签的VR（已有元素的VR，没有时按Implicit VR表）放入值，US/UL按整数。null时删除
+        /// </summary>
+        internal void PutValue(uint tag, string value)
+        {
+            DcmElement e = Get(tag);
+            int vr = e != null ? e.vr : ImplicitVR(tag);
+            if (value == null)
+                Remove(tag);
+            else if (vr == VR("US"))
+                PutUS(tag, int.Parse(value));
+            else if (vr == VR("UL"))
+                PutUL(tag, int.Parse(value));
+            else
+                PutText(tag, new string(new char[] { (char)(vr >> 8), (char)(vr & 0xFF) }), value);
+        }
+
         public void PutCS(uint tag, string value) { PutText(tag, "CS", value); }
         public void PutDA(uint tag, string value) { PutText(tag, "DA", value); }
         public void PutDS(uint tag, string value) { PutText(tag, "DS", value); }

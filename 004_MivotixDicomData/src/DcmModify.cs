@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace Mivotix.Dicom.Data
@@ -9,6 +10,15 @@ namespace Mivotix.Dicom.Data
     [Serializable]
     public class DcmModifyTags
     {
+        internal List<KeyValuePair<uint, string>> tags = new List<KeyValuePair<uint, string>>();
+
+        /// <summary>
+        /// 加入标签和新值，值为null时删除该标签
+        /// </summary>
+        public void Add(uint tag, string value)
+        {
+            tags.Add(new KeyValuePair<uint, string>(tag, value));
+        }
     }
 
     /// <summary>
@@ -32,6 +42,8 @@ namespace Mivotix.Dicom.Data
             {
                 Dataset ds = new Dataset();
                 ds.ReadFile(src, true);
+                foreach (KeyValuePair<uint, string> t in _tags.tags)
+                    ds.PutValue(t.Key, t.Value);
                 MemoryStream ms = new MemoryStream();
                 ds.WriteFile(ms, null);
                 File.WriteAllBytes(dst, ms.ToArray());

@@ -99,6 +99,7 @@ namespace Mivotix.Remoting
 			FileMetaInfo fmi = new FileMetaInfo();
 			int ofst=0;
 			int len=0;
+			int lastRoot=0;
 			fmi.PutOB(Tags.FileMetaInformationVersion,	FileMetaInformationVersion);
 			fmi.PutUI(Tags.MediaStorageSOPClassUID,		"1.2.840.10008.1.3.10");
 			fmi.PutUI(Tags.MediaStorageSOPInstanceUID,		"1.2.752.24.3.1466306563.20070826123858");
@@ -129,6 +130,7 @@ namespace Mivotix.Remoting
 			for (int p=0; p<PatData.Length; ++p) {
 				Dataset rt = new Dataset();
 				dirInfo = rt;
+				lastRoot = len;
 				len = CreateDirPatient(rt, len, PatData[p]);
 				root.AddItem(rt);
 				Mivotix.Data.Table.StudyData[] StuData =GetStudyList(StudyList, PatData[p]);
@@ -188,16 +190,14 @@ namespace Mivotix.Remoting
 				rt.PutUL(Tags.OffsetOfTheNextDirectoryRecord,	ofst);
 			}
 			// dirInfo holds the last record written at any level. Its lower-level link is forced
-			// to 0, and its own length is subtracted so len points at where it starts.
+			// to 0; the last root record is the last patient record.
 			if (dirInfo != null) {
 				dirInfo.Remove(Tags.OffsetOfReferencedLowerLevelDirectoryEntity);
 				//最後のレコードには必ず0
 				dirInfo.PutUL(Tags.OffsetOfReferencedLowerLevelDirectoryEntity,	0);
-				// After this step, len is the start of the last record, not the end of the file.
-				len -= dirInfo.CalcLength(encParam) + 16;
 			}
 			ds.Remove(Tags.OffsetOfLastRootDirectoryRecord);
-			ds.PutUL(Tags.OffsetOfLastRootDirectoryRecord, len);
+			ds.PutUL(Tags.OffsetOfLastRootDirectoryRecord, lastRoot);
 			return ds;
 		}
 		private Mivotix.Data.Table.StudyData[] GetPatientList(Mivotix.Data.Table.StudyData[] StudyList) {
@@ -240,8 +240,8 @@ namespace Mivotix.Remoting
 
 		/// <summary>
 		/// Each record-building method takes the offset where the record ends and returns the new
-		/// offset. The lower-level link points right after this record, where its first child is
-		/// written next.
+		/// offset. The lower-level link of a patient, study or series points right after this
+		/// record, where its first child is written next; an IMAGE record's link is 0.
 		/// </summary>
 		private int CreateDirPatient(Dataset pt, int len, Mivotix.Data.Table.StudyData PatientData) {
 			pt.PutUL(Tags.OffsetOfTheNextDirectoryRecord,	0);
@@ -292,7 +292,7 @@ namespace Mivotix.Remoting
 			se.PutDA(Tags.SeriesDate,	seriesData.SeriesDate);
 			se.PutTM(Tags.SeriesTime,	seriesData.SeriesTime);
 			se.PutCS(Tags.Modality,		seriesData.Modality);
-			se.PutIS(Tags.SeriesDescription,		seriesData.SeriesDescription);
+			se.PutLO(Tags.SeriesDescription,		seriesData.SeriesDescription);
 			se.PutUI(Tags.SeriesInstanceUID,seriesData.SeriesInstanceUID);
 			se.PutIS(Tags.SeriesNumber,		seriesData.SeriesNumber);
 			se.PutCS(Tags.RefStudyRowId,seriesData.StudyRowId.ToString());
@@ -312,7 +312,7 @@ namespace Mivotix.Remoting
 			// position is known.
 			im.PutUL(Tags.OffsetOfTheNextDirectoryRecord,	9999);
 			im.PutUS(Tags.RecordInUseFlag,					0xffff);
-			im.PutUL(Tags.OffsetOfReferencedLowerLevelDirectoryEntity,		9999);
+			im.PutUL(Tags.OffsetOfReferencedLowerLevelDirectoryEntity,		0);
 			im.PutCS(Tags.DirectoryRecordType,	"IMAGE");
 			string fname = imageData.ImagePath;
 			// ImagePath must start with StudyPath. The remainder becomes the referenced file ID,
@@ -361,8 +361,6 @@ namespace Mivotix.Remoting
 			im.PutCS(Tags.FileSize, sz.ToString());
 			im.PutIS(Tags.NumberOfFrames,			imageData.NumberOfFrames);
 			len += im.CalcLength(encParam) + 16;
-			im.Remove(Tags.OffsetOfReferencedLowerLevelDirectoryEntity);
-			im.PutUL(Tags.OffsetOfReferencedLowerLevelDirectoryEntity,		len);
 			return len;
 		}
 

@@ -101,6 +101,7 @@ namespace Mivotix.Remoting
                     array[i].PatientKanji = data.GetString(Patient.PatientKanji, i);
                     array[i].PatientKana = data.GetString(Patient.PatientKana, i);
                     array[i].PatientRoma = data.GetString(Patient.PatientRoma, i);
+                    array[i].PatientComments = data.GetString(Patient.PatientComments, i);
                     array[i].InBed = data.GetInt(Patient.InBed, i);
                     array[i].InBedWard = data.GetString(Patient.InBedWard, i);
                     array[i].Reserved1 = data.GetString(Patient.Reserved1, i);

@@ -803,9 +803,7 @@ namespace Mivotix.Remoting
 			printer_scu.Port = iPort;
 			printer_scu.CalledAET = printer.CalledAET;
 			printer_scu.CallingAET = printer.CallingAET;
-			printer_scu.Print(printer, imageBoxArray);
-
-			return 0;
+			return printer_scu.Print(printer, imageBoxArray);
 		}
 	}//--------
 }//------------

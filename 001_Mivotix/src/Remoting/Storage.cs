@@ -97,8 +97,6 @@ namespace Mivotix.Remoting
 			}
 			try {
 				Dataset ds = new Dataset();
-				// The file is read only up to PixelData, so ds.length() below does not count the
-				// pixel bytes.
 				ds.ReadFile(fis, null, (uint)Tags.PixelData);
 				fis.Close();
 				fis = null;
@@ -147,7 +145,7 @@ namespace Mivotix.Remoting
 				study.DirName	= dirName;
 				series.DirName	= dirName;
 				image.DirName	= dirName;
-				image.FileSize	= (int)ds.length();
+				image.FileSize	= (int)new FileInfo(dcmFile).Length;
 ////////////////////////////////
 //ストレージが必要であれば登録する
 //ストレージから、phisxxxのパスを格納する。
