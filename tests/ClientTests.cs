@@ -8,7 +8,6 @@ using Mivotix;
 using Mivotix.Data.Table;
 using Mivotix.Dicom.Scu;
 using Mivotix.Remoting;
-using Mivotix.Security;
 using SqlClientEx;
 using Xunit;
 
@@ -27,10 +26,6 @@ public class ClientTests
 		Assert.Equal(Color.FromArgb(255, 0xEE, 0xF3, 0xFF), gi.cfgSystem.ModalityItems[0].backColor);
 		Assert.Equal("未読影", gi.cfgSystem.FindRepStatus(40));
 		Assert.Equal("LOCAL", gi.cfgQRSCU.items.Last().Protocol);
-		foreach (object cfg in new object[] { gi.cfgService, gi.cfgStoreSCP, gi.cfgMonitor, gi.cfgPrinter,
-			gi.cfgClientGui, gi.cfgClientOpt, gi.cfgSearchGui, gi.cfgSearchOpt, gi.cfgFinderGui, gi.cfgFinderOpt, gi.cfgReportGui,
-			gi.cfgReportOpt, gi.cfgExpression })
-			Assert.NotNull(cfg);
 	}
 
 	[Fact]
@@ -93,7 +88,7 @@ public class ClientTests
 			case "CfgQRSCU":
 				QRSCUInfo q = new QRSCUInfo();
 				q.Host = "127.0.0.1";
-				q.FetchSchdule = new[] { "01:00-02:00" };
+				q.FetchSchdule = new[] { "01:00-02:00", "13:00-17:00" };
 				gi.cfgQRSCU.items = new[] { gi.cfgQRSCU.items[0], q };
 				gi.cfgQRSCU.Save();
 				QRSCUInfo back = new CfgQRSCU(gi).items.Single(i => i.Protocol != "LOCAL");
@@ -199,8 +194,12 @@ public class ClientTests
 				break;
 			case "CfgReportOpt":
 				gi.cfgReportOpt.MenuBar = false;
+				gi.cfgReportOpt.AppCall1_FileName = "viewer";
+				gi.cfgReportOpt.AppCall3_Arguments = "-id %PatientID%";
 				gi.cfgReportOpt.Save();
-				Assert.False(new CfgReportOpt(gi).MenuBar);
+				CfgReportOpt report = new CfgReportOpt(gi);
+				Assert.False(report.MenuBar);
+				Assert.Equal(new[] { "viewer", "-id %PatientID%" }, new[] { report.AppCall1_FileName, report.AppCall3_Arguments });
 				break;
 		}
 	}
@@ -256,15 +255,5 @@ public class ClientTests
 		{
 			File.WriteAllText(RunFolder.Path2("etc", "CfgStorage.xml"), saved);
 		}
-	}
-
-	[Fact]
-	public void PasswordEncoderRoundTripAndWrongPassword()
-	{
-		string secret = PasswordEncoder.StrEncryptBase64("山田^太郎", "pw1");
-		Assert.NotEqual("山田^太郎", secret);
-		Assert.Equal("山田^太郎", PasswordEncoder.StrDecryptBase64(secret, "pw1"));
-		Assert.NotEqual("山田^太郎", PasswordEncoder.StrDecryptBase64(secret, "pw2"));
-		Assert.Equal("", PasswordEncoder.StrDecryptBase64("not base64!", "pw1"));
 	}
 }

@@ -422,8 +422,8 @@ public class ViewTests
 		view.Fit();
 		Assert.Equal(new Size(100, 80), view.GetCapture(100, 80).Size);
 		Assert.Equal(new Size(64, 48), view.GetBitmap().Size);
-		Assert.NotNull(view.GetCapture(1.0f, 1, true));
-		Assert.NotNull(s1.GetThumbnailImageData().GetThumbnail(gi, 0, 0.5f, InterpolationMode.Bilinear));
+		Assert.Equal(new Size(64, 48), view.GetCapture(1.0f, 1, true).Size);
+		Assert.Equal(new Size(32, 24), s1.GetThumbnailImageData().GetThumbnail(gi, 0, 0.5f, InterpolationMode.Bilinear).Size);
 	}
 
 	[Fact]

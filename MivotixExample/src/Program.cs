@@ -1,10 +1,13 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using Mivotix;
 using Mivotix.Data.Table;
+using Mivotix.Dicom.Data;
 using Mivotix.Dicom.View;
 using Mivotix.Remoting;
 
@@ -13,8 +16,10 @@ namespace Mivotix.Example
 	/// <summary>
 	/// The viewer's part, shortest form: log in as "pacs", load a DICOM file, a DICOMDIR or a stored
 	/// study (row id), draw its first image with annotation into a PNG, place one distance
-	/// measurement and draw it too.
+	/// measurement and draw it too. With "store" first, it does a store service's part instead: it
+	/// stores the DICOM files named after it and prints each one's study row id.
 	/// Usage: MivotixExample.exe &lt;file.dcm | DICOMDIR | study row id&gt; &lt;out.png&gt; [size] [server URL]
+	///        MivotixExample.exe store &lt;file.dcm&gt;... [server URL]
 	/// </summary>
 	public static class Program
 	{
@@ -23,14 +28,36 @@ namespace Mivotix.Example
 			if (args.Length < 2)
 			{
 				Console.WriteLine("usage: MivotixExample.exe <file.dcm | DICOMDIR | study row id> <out.png> [size] [server URL]");
+				Console.WriteLine("       MivotixExample.exe store <file.dcm>... [server URL]");
 				return 2;
 			}
-			int size = args.Length > 2 ? int.Parse(args[2]) : 512;
+			bool store = args[0] == "store";
 
 			GlobalInfo gi = new GlobalInfo();
-			if (args.Length > 3) gi.UseRemoting = args[3];
+			if (args.Length > 3 && !store) gi.UseRemoting = args[3];
+			if (store && args[args.Length - 1].StartsWith("http://")) gi.UseRemoting = args[args.Length - 1];
 			gi.usersData = new SqlUsers(new RemoteClient(gi.SqlConnect, gi.UseRemoting)).Select(0, null, null, "pacs", 0)[0];
 			gi.Load();
+
+			if (store)
+			{
+				RemoteClient client = new RemoteClient(gi.SqlConnect, gi.UseRemoting);
+				foreach (string file in args.Skip(1).Where(a => a != gi.UseRemoting))
+				{
+					if (!client.StoreDicomFile(gi.cfgStorage, File.ReadAllBytes(file), 0))
+					{
+						Console.WriteLine("not stored: " + file);
+						return 1;
+					}
+					Dataset ds = new Dataset();
+					ds.ReadFile(file, false);
+					StudyData key = new StudyData();
+					key.StudyInstanceUID = ds.GetString(Tags.StudyInstanceUID, "");
+					Console.WriteLine(file + ": study " + new SqlStudy(client).Select(key, "")[0].StudyRowId);
+				}
+				return 0;
+			}
+			int size = args.Length > 2 ? int.Parse(args[2]) : 512;
 
 			DcmData data = new DcmData(gi);
 			long studyRowId;
