@@ -203,6 +203,7 @@ public class ViewTests
 		DcmViewImage view = View(gi, img);
 		view.Fit();
 		Assert.Equal(4f, view.Zoom);
+		PointF fitted = view.Location;
 		Bitmap fit = Render(view);
 		Assert.True(fit.GetPixel(20 * 4 + 2, 20 * 4 + 2 + (int)view.Location.Y).G > 200);	// disc centre
 		view.ChangeLocation(10, 0);
@@ -229,6 +230,7 @@ public class ViewTests
 		view.Zoom = 1;
 		view.SetLocation(new PointF(0, 0));
 		view.RotateTurn(3);
+		Assert.Equal(new[] { 64, 48 }, new[] { img.Rows, img.Columns });	// turned at once, though the draw dropped the pixels
 		view.ReverseBW(true);
 		Assert.True(Render(view).GetPixel(disc[3].X, disc[3].Y).G < 50);
 		DcmColorMap map = new DcmColorMap();
@@ -240,9 +242,8 @@ public class ViewTests
 		view.SetWindowing(0, 1);
 		view.Undo();
 		Assert.Equal(new[] { 1000f, 2000f }, new[] { img.WindowCenter, img.WindowWidth });
-		Assert.Equal(0, img.rotateTurn);
-		Render(view);
 		Assert.Equal(new[] { 48, 64, 0 }, new[] { img.Rows, img.Columns, img.rotateTurn });
+		Assert.Equal(fitted, view.Location);	// Undo's Fit places the un-turned size
 	}
 
 	[Fact]
@@ -281,6 +282,31 @@ public class ViewTests
 		DcmSliceLine line = new DcmSliceLine();
 		Assert.True(line.CalcSliceLine(coronal, axial), "slice");
 		Assert.False(new DcmSliceLine().CalcSliceLine(axial, axial));
+
+		// a sagittal slice 16 mm from the axial's left edge, 64 columns (32 mm) long along y: on the
+		// axial it runs down column 32 to row 64; on a turned axial of 0.6\0.4 spacing it lies on row 40
+		DcmDataImage sagittal = Load(gi, Ct(dir, "sa.dcm", iop: "0\\1\\0\\0\\0\\-1", ipp: "0\\-12\\12"));
+		DcmDataImage turned = Load(gi, Ct(dir, "tu.dcm", ipp: "-16\\-12\\5", spacing: "0.6\\0.4"));
+		View(gi, turned).RotateTurn(3);
+		Func<DcmDataImage, Bitmap> slice = delegate(DcmDataImage scout)
+		{
+			Bitmap bmp = new Bitmap(128, 128);
+			DcmSliceLine sl = new DcmSliceLine();
+			using (Graphics g = Graphics.FromImage(bmp))
+				if (sl.CalcSliceLine(scout, sagittal)) sl.DrawSliceLine(g, new Pen(Brushes.White), 1, PointF.Empty);
+			return bmp;
+		};
+		Bitmap onAxial = slice(axial), onTurned = slice(turned);
+		Assert.Equal(new byte[] { 255, 0, 255 }, new[] { onAxial.GetPixel(32, 62).G, onAxial.GetPixel(32, 68).G, onTurned.GetPixel(20, 40).G });
+
+		// scale bars of 50 mm on 0.6\0.4 spacing at zoom 1: 125 px across, 83 px down
+		info.TopLeft = info.TopRigth = info.ButtomLeft = info.ButtomRight = new CfgBase.AnnotationSub[0];
+		info.Other = info.Other.Where(o => o.tag == 0x00112002).ToArray();
+		DcmViewImage bars = View(gi, Load(gi, Ct(dir, "sb.dcm", spacing: "0.6\\0.4")));
+		bars.SetWindowing(10000, 1);
+		Bitmap scale = Render(bars, 1);
+		Assert.InRange(Lit(scale, new Rectangle(0, 251, 256, 1)), 124, 127);
+		Assert.InRange(Lit(scale, new Rectangle(251, 0, 1, 256)), 82, 86);
 	}
 
 	[Fact]
@@ -329,9 +355,10 @@ public class ViewTests
 			Assert.Equal("10mm", place(new DcmShapeMeasureDistance(control, view, null), new float[] { 10, 30, 30, 30 }, 1));
 			Assert.Equal("120°", place(new DcmShapeMeasureAngle3(control, view, null), new float[] { 30, 20, 10, 20, 0, 37 }, 1));
 			Assert.Equal("60°", place(new DcmShapeMeasureAngle4(control, view, null), new float[] { 0, 40, 10, 40, 0, 30, 10, 12 }, 1));
+			Assert.Equal("63°", place(new DcmShapeMeasureAngle4(control, view, null), new float[] { 10, 0, 0, 0, 0, 0, 10, 20 }, 1));	// 63.43° with the first line drawn backwards
 			Assert.Contains("25", place(new DcmShapeMeasureArea(control, view, null), new float[] { 30, 30, 40, 30, 40, 40, 30, 40 }, 2));
 			Assert.Equal("1:2.00", place(new DcmShapeMeasureRatioLine(control, view, null), new float[] { 10, 40, 15, 40, 10, 44, 20, 44 }, 1));
-			Assert.Equal("CTR:50.00%", place(new DcmShapeMeasureCTR(control, view, null), new float[] { 10, 5, 20, 5, 40, 5, 50, 5 }, 1));
+			Assert.Equal("CTR:55.56%", place(new DcmShapeMeasureCTR(control, view, null), new float[] { 0, 5, 10, 5, 60, 5, 90, 5 }, 1));
 			view._Zoom = 2;	// the CTR label is kept in image coordinates: centred under the lines at any zoom
 			DcmShapeItem ctr = new DcmShapeMeasureCTR(control, view, null);
 			place(ctr, new float[] { 20, 10, 40, 10, 80, 10, 100, 10 }, 1);
@@ -340,7 +367,7 @@ public class ViewTests
 
 			// ROI statistics come from the frame shown: frame 1 is frame 0 plus 100 outside the disc
 			view.FramesIndex = 1;
-			string rect = place(new DcmShapeMeasureRoiRect(control, view, null), new float[] { 40, 30, 41, 31 }, 1);
+			string rect = place(new DcmShapeMeasureRoiRect(control, view, null), new float[] { 41, 31, 40, 30 }, 1);	// placed from bottom right
 			Assert.StartsWith("Ave:" + (1000 + 40 * 30 + 30 * 5 + 100 - 1024) + ".00", rect);
 			Assert.Contains("SD:0.00", rect);
 			view.FramesIndex = 0;
@@ -368,9 +395,9 @@ public class ViewTests
 				view.dcmShapeItems.Add(s);
 				s.SetParam(view);
 				s.DefaultText = "note";
+				s.MouseDown(Click(40, 30));	// placed from bottom right to top left
+				s.MouseMove(new MouseEventArgs(MouseButtons.None, 0, 10, 10, 0));
 				s.MouseDown(Click(10, 10));
-				s.MouseMove(new MouseEventArgs(MouseButtons.None, 0, 40, 30, 0));
-				s.MouseDown(Click(40, 30));
 				if (s is DcmShapeDrawingPolygon)
 				{
 					// the polygon is drawn by dragging, and a double click closes it
@@ -392,6 +419,7 @@ public class ViewTests
 			DcmShapeItems back = new DcmShapeItems();
 			back.SetXmlElement(xml, control, view);
 			Assert.Equal(shapes.Select(s => s.GetType()), back.items.Cast<DcmShapeItem>().Select(s => s.GetType()));
+			Assert.All(back.items.Cast<DcmShapeItem>(), s => Assert.True(s.IsComplete(), s.GetType().Name));
 			Assert.Equal(140, ((DcmShapeItem)back.items[3])._TYPE);
 			Assert.Equal("note", ((DcmShapeItem)back.items[6])._TEXT);
 

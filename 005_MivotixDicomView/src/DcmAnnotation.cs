@@ -43,11 +43,11 @@ namespace Mivotix.Dicom.View
                 return;
             }
             Pen pn = new Pen(Color.White, 1);
-            if (img.PixelSpacing[0] > 0)
+            if (img.PixelSpacing[1] > 0)
             {
-                // Length in screen pixels of a 50 mm bar, taking the spacing as mm per pixel:
+                // Length in screen pixels of a 50 mm bar, taking the column spacing as mm per pixel:
                 // spacing 0.5 at zoom 2 gives (50 / 0.5) * 2 = 200 pixels.
-                float linelength = (50F / img.PixelSpacing[0]) * zoom;
+                float linelength = (50F / img.PixelSpacing[1]) * zoom;
                 float sx = rect.X + (rect.Width - linelength) / 2;
                 float ey = rect.Y + rect.Height;
                 g.DrawLine(pn, sx, ey - 5, sx + linelength, ey - 5);
@@ -58,11 +58,11 @@ namespace Mivotix.Dicom.View
                     g.DrawLine(pn, sx + (linelength / 5) * ix, ey - 10, sx + (linelength / 5) * ix, ey - 5);
                 }
             }
-            // The second spacing value gives the vertical bar along the right edge; each axis is
-            // checked on its own, so a zero or negative value drops only that bar.
-            if (img.PixelSpacing[1] > 0)
+            // The first spacing value (row spacing) gives the vertical bar along the right edge; each
+            // axis is checked on its own, so a zero or negative value drops only that bar.
+            if (img.PixelSpacing[0] > 0)
             {
-                float linelength = (50F / img.PixelSpacing[1]) * zoom;
+                float linelength = (50F / img.PixelSpacing[0]) * zoom;
                 float ex = rect.X + rect.Width;
                 float sy = rect.Y + (rect.Height - linelength) / 2;
                 g.DrawLine(pn, ex - 5, sy, ex - 5, sy + linelength);

@@ -386,16 +386,7 @@ namespace Mivotix.Dicom.View
 			}
 
 			// 毎回読み直すと速くないので、メモリに残しておく
-			if (pixel.PixelData == null)
-			{
-				LoadPixcelData(globalInfo, FrameIndex);
-
-				int backup=rotateTurn;
-				rotateTurn=0;
-				// The reloaded pixels are unrotated: the original size (and spacing) go back before the turn is applied again.
-				if (dataset != null) { Rows=RowsOrg; Columns=ColumnsOrg; PixelSpacing=dataset.GetFloats((uint)DcmTag.PixelSpacing); }
-				RotateTurn(FrameIndex, backup);
-			}
+			ReloadPixelData(globalInfo, FrameIndex);
 
 			bmp=DcmImaging.dcm2bmp(this, FrameIndex, zoom);
 
@@ -436,6 +427,30 @@ namespace Mivotix.Dicom.View
 
 
 		/// <summary>
+		/// Frames that GetBitmap dropped are read again and the turn is applied again. Frames that
+		/// still hold pixels, and type -1 frames from SetBitmap, are left as they are.
+		/// </summary>
+		public void ReloadPixelData(GlobalInfo globalInfo, int FrameIndex)
+		{
+			DcmDataPixel pixel = PixelList == null ? null : PixelList[FrameIndex];
+			if (pixel == null || pixel.PixelData != null || pixel.type == -1)
+				return;
+			LoadPixcelData(globalInfo, FrameIndex);
+
+			int backup=rotateTurn;
+			rotateTurn=0;
+			// The reloaded pixels are unrotated: the original size and spacing go back before the
+			// turn is applied again.
+			if (dataset != null)
+			{
+				Rows=RowsOrg;
+				Columns=ColumnsOrg;
+				PixelSpacing=dataset.GetFloats((uint)DcmTag.PixelSpacing);
+			}
+			RotateTurn(FrameIndex, backup);
+		}
+
+		/// <summary>
 		/// Returns the cached bitmap unless there is none, Rebuild is set, or a larger zoom is
 		/// asked for than the cache was built at. A smaller zoom reuses the larger bitmap. type -1
 		/// frames come from SetBitmap and are returned as they are, with no pixel data behind them.
@@ -458,16 +473,7 @@ namespace Mivotix.Dicom.View
 			if (pixel.bitmap == null || this.Rebuild || pixel.zoom<zoom)
 			{
 				// 毎回読み直すと速くないので、メモリに残しておく
-				if (pixel.PixelData == null)
-				{
-					LoadPixcelData(globalInfo, FrameIndex);
-
-					int backup=rotateTurn;
-					rotateTurn=0;
-					// The reloaded pixels are unrotated: the original size (and spacing) go back before the turn is applied again.
-					if (dataset != null) { Rows=RowsOrg; Columns=ColumnsOrg; PixelSpacing=dataset.GetFloats((uint)DcmTag.PixelSpacing); }
-					RotateTurn(FrameIndex, backup);
-				}
+				ReloadPixelData(globalInfo, FrameIndex);
 
 				// Rebuild and zoom changes invalidate the bitmaps of every frame, not only this
 				// one, so no frame keeps an image made with old window or rotation settings.

@@ -115,8 +115,7 @@ namespace Mivotix.Dicom.View
                     _dcmViewImage.FramesIndex--;
                     if (_dcmViewImage.FramesIndex < _imgIdxTop)
                     {
-                        // Reverse play wraps from below the start mark to the end mark; unlike the
-                        // forward branch, the end-mark frame is shown.
+                        // Reverse play wraps from below the start mark to the end mark.
                         _dcmViewImage.FramesIndex = _imgIdxEnd;
                     }
                 }

@@ -66,7 +66,7 @@ namespace Mivotix.Dicom.View
 			// with size _P[1] minus _P[0], so the handle edits below treat _P[0] as top-left.
 			_P = new PointF[2];
 			_TYPE = SHAPE_TYPE.SHAPE_CUT;
-			DcmPutXML(shape);
+			if (DcmPutXML(shape)) _STAT = EVENT_STATUS.COMPLETE;
 		}
 
 
@@ -116,6 +116,7 @@ namespace Mivotix.Dicom.View
 				case EVENT_STATUS.END:
 					// 終了点
 					this._P[1] = PointToImage(e.X, e.Y);
+					SortCorners();
 					_STAT = EVENT_STATUS.COMPLETE;
 					ShapeComplete();
 					break;

@@ -62,6 +62,7 @@ namespace Mivotix.Dicom.View
                 // clicks only record _CUR as the origin of a drag.
                 case EVENT_STATUS.END:
                     _P[1] = PointToImage(e.X, e.Y);
+                    SortCorners();
                     _STAT = EVENT_STATUS.COMPLETE;
                     ShapeComplete();
                     break;

@@ -481,6 +481,17 @@ namespace Mivotix.Dicom.View
 		public abstract int  HitTestAll(PointF ps, PointF pe);
 		public abstract void UnSelect();
 
+		/// <summary>
+		/// _P[0] and _P[1] become the top-left and bottom-right corners of the rectangle they span,
+		/// whatever order the two corners were placed in.
+		/// </summary>
+		protected void SortCorners()
+		{
+			PointF p0 = _P[0], p1 = _P[1];
+			_P[0] = new PointF(Math.Min(p0.X, p1.X), Math.Min(p0.Y, p1.Y));
+			_P[1] = new PointF(Math.Max(p0.X, p1.X), Math.Max(p0.Y, p1.Y));
+		}
+
 		protected PointF RotatePoint(PointF pt, float angle, PointF refPt)
 		{
 			//중심점 기준점으로 하여 점회전

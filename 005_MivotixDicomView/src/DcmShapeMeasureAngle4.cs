@@ -433,7 +433,7 @@ namespace Mivotix.Dicom.View
             // smaller of the two angles, from 0 to 90.
             var xxx = Math.Acos(num5 / (num6 * num7));
             ans = (int)((xxx * 180) / Math.PI);
-            ans1 = 180 - ans;
+            ans1 = (int)(180 - (xxx * 180) / Math.PI);
             if (ans < ans1)
             {
                 text1 = (ans).ToString();

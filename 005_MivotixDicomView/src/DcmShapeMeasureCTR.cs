@@ -293,8 +293,7 @@ public class DcmShapeMeasureCTR : DcmShapeItem {
 		// The ratio is the inner pair's span over the outer pair's span. For lines at x = 100,
 		// 180, 300, 400 (in any placement order), dx1 is 120 and dx2 is 300, which gives 40.
 		float dx3 = (100*dx1)/dx2;
-		// The cast truncates before formatting, so the two decimals always show as zeros.
-		_TEXT = string.Format("CTR:{0:F2}%", (int) dx3);
+		_TEXT = string.Format("CTR:{0:F2}%", dx3);
 	}
 	//------------------------------------------------------------------
 	public enum EVENT_STATUS {

@@ -101,6 +101,7 @@ namespace Mivotix.Dicom.View
 				break;
 				case EVENT_STATUS.END:
 					_P[1] = PointToImage(e.X,e.Y);	
+					SortCorners();
 					RectangleF rect = new RectangleF(_P[0].X, _P[0].Y, _P[1].X-_P[0].X, _P[1].Y-_P[0].Y);
 					// Places the label 100 units left of and 100 below the region's bottom-left
 					// corner. The 100x25 size only holds until Draw replaces it with the measured

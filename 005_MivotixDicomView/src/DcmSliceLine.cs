@@ -154,6 +154,10 @@ namespace Mivotix.Dicom.View
             float[] vImgPosition = src.ImagePosition;
             float[] vImgOrientation = src.ImageOrientation;
             float[] vPixelSpacing = src.PixelSpacing;
+            // A turned view holds swapped spacing; position and orientation are un-turned, so the
+            // spacing is taken from the data set.
+            if (src.dataset != null)
+                vPixelSpacing = src.dataset.GetFloats((uint)Mivotix.Dicom.Data.DcmTag.PixelSpacing);
             int vRows = src.Rows;
             int vCols = src.Columns;
 
@@ -481,17 +485,17 @@ namespace Mivotix.Dicom.View
         /// </summary>
         private bool setScoutDimensions()
         {
-            // Example: 512 rows at 0.5 mm spacing gives 256 mm.
-            _mScoutRowLen = _mScoutRows * _mScoutxSpacing;
-            _mScoutColLen = _mScoutCols * _mScoutySpacing;
+            // Example: 512 columns at 0.5 mm column spacing give a 256 mm row.
+            _mScoutRowLen = _mScoutCols * _mScoutxSpacing;
+            _mScoutColLen = _mScoutRows * _mScoutySpacing;
 
             return true;
         }
 
         private bool setImgDimensions()
         {
-            _mImgRowLen = _mImgRows * _mImgxSpacing;
-            _mImgColLen = _mImgCols * _mImgySpacing;
+            _mImgRowLen = _mImgCols * _mImgxSpacing;
+            _mImgColLen = _mImgRows * _mImgySpacing;
 
             return true;
         }

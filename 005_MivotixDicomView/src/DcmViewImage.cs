@@ -106,8 +106,7 @@ namespace Mivotix.Dicom.View
 			//form_mwが新規であればshapeListはnull
 			//onepixherder_mwからundoshapをする可能性がある。
 			if (spaheList == null) {
-				// A null list replaces the container object instead of emptying it, so any clone
-				// that shared the old container keeps its shapes.
+				// A null list replaces the container object with a new, empty one.
 				dcmShapeItems = new DcmShapeItems();
 				return;
 			}
@@ -496,6 +495,7 @@ namespace Mivotix.Dicom.View
 		dataImage.WindowWidth = dataImage.WindowWidthOrg;
 		dataImage.dcmColorMap = null;
 		dataImage.IsColorReverse = false;
+		dataImage.ReloadPixelData(_globalInfo,0);
 		DcmRotateTurn rotate = new DcmRotateTurn();
 		rotate.RotateTurn(dataImage,0,0);
 		dataImage.Rebuild = true;
@@ -508,6 +508,7 @@ namespace Mivotix.Dicom.View
 		DcmDataImage dataImage = GetImageData();
 		if (dataImage == null)
 			return;
+		dataImage.ReloadPixelData(_globalInfo,0);
 		dataImage.RotateTurn(0,rotateTurn);
 
 	}
