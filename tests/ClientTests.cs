@@ -26,6 +26,7 @@ public class ClientTests
 		Assert.Equal(Color.FromArgb(255, 0xEE, 0xF3, 0xFF), gi.cfgSystem.ModalityItems[0].backColor);
 		Assert.Equal("未読影", gi.cfgSystem.FindRepStatus(40));
 		Assert.Equal("LOCAL", gi.cfgQRSCU.items.Last().Protocol);
+		Assert.Equal("srv1", gi.GetHostFromURL("https://srv1/viewer/Viewer.application"));
 	}
 
 	[Fact]
@@ -41,6 +42,11 @@ public class ClientTests
 			Assert.Equal(0x00100010u, back.AnnotationItems[0].tag);
 			Assert.Equal("FFFFFF", new CfgBase().ToRGB(back.RepStatusItems[0].backColor));
 			Assert.Equal("../tmp", back.TmpDir);
+
+			// with no file there is nothing to keep, and Save still writes one
+			File.Delete(RunFolder.Path2("etc", "CfgSystem.xml"));
+			new CfgSystem(gi).Save();
+			Assert.Contains("<Modality", File.ReadAllText(RunFolder.Path2("etc", "CfgSystem.xml")));
 
 			back.DBType = SqlConnectionEx.SQLTYPE.MSSQL2005;
 			back.DBhost = "srv1";
@@ -94,13 +100,21 @@ public class ClientTests
 				QRSCUInfo back = new CfgQRSCU(gi).items.Single(i => i.Protocol != "LOCAL");
 				Assert.Equal("127.0.0.1", back.Host);
 				Assert.Equal(q.FetchSchdule, back.FetchSchdule);
+				CfgQRSCU reload = new CfgQRSCU(gi);
+				reload.Load();
+				Assert.Equal(2, reload.items.Length);
 				break;
 			case "CfgStoreSCP":
+				File.Delete(RunFolder.Path2("etc", "CfgStoreSCP.xml"));
+				new CfgStoreSCP(gi).Save();
+				Assert.Empty(new CfgStoreSCP(gi).items);
 				CfgStoreSCPItem scp = new CfgStoreSCPItem();
 				scp.Port = 11112;
 				gi.cfgStoreSCP.items = new[] { scp };
 				gi.cfgStoreSCP.Save();
-				Assert.Equal(11112, new CfgStoreSCP(gi).items.Single().Port);
+				CfgStoreSCP scpBack = new CfgStoreSCP(gi);
+				scpBack.Load();
+				Assert.Equal(11112, scpBack.items.Single().Port);
 				break;
 			case "CfgMonitor":
 				gi.cfgMonitor.ProcessAutoRestart = true;
@@ -177,6 +191,9 @@ public class ClientTests
 				fo.SaveAllUser("Annotation");
 				Assert.Equal("pacs", gi.usersData.LoginID);
 				Assert.Contains("1048592", File.ReadAllText(RunFolder.Path2("etc", "users", "finder_opt_other.xml")));
+				fo.DefaultSync = false;
+				fo.SaveAllUser("Finder");
+				Assert.Contains("DefaultSync=\"false\"", File.ReadAllText(RunFolder.Path2("etc", "users", "finder_opt_other.xml")));
 				break;
 			case "CfgSearchOpt":
 				CfgBase.SearchInfo si = new CfgBase.SearchInfo();
@@ -250,6 +267,11 @@ public class ClientTests
 			Assert.Equal("NEXT", storage.GetActiveStorage("IMAGES"));
 			Assert.Equal("INACTIVE", new CfgStorage(gi).items[0].status);
 			Assert.Equal("../storage", storage.GetStorage("IMAGES"));
+
+			File.Delete(RunFolder.Path2("etc", "CfgStorage.xml"));
+			CfgStorage none = new CfgStorage(gi);
+			Assert.Null(none.GetActiveStorage("IMAGES"));
+			Assert.Null(none.FindStorage("IMAGES"));
 		}
 		finally
 		{

@@ -100,6 +100,16 @@ public class ServerTests
 		ImageData key = new ImageData();
 		key.StudyRowId = Study(conn, "I1").StudyRowId;
 		Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(Stored(new SqlImage(conn).Select(key).Single().ImagePath)));
+
+		// a data set with no transfer syntax is not stored: the source stays and no row is left
+		string bare = Path.Combine(Dcmtk.TempDir(), "bare.dcm");
+		File.WriteAllBytes(bare, Image("I2", "1", "1", "evr"));
+		Dcmtk.Run("dcmconv", "-F " + bare + " " + bare);
+		Assert.ThrowsAny<Exception>(() => new Storage(conn, gi.cfgStorage).DoStore(bare, false, 0));
+		Assert.True(File.Exists(bare));
+		StudyData q = new StudyData();
+		q.AccessionNumber = "I2";
+		Assert.Null(new SqlStudy(conn).Select(q, ""));
 	}
 
 	[Fact]
@@ -110,6 +120,11 @@ public class ServerTests
 		RemoteClient rc = new RemoteClient(gi.SqlConnect, gi.UseRemoting);
 		rc.StoreDicomFile(gi.cfgStorage, Image("D1", "1", "1", "evr"), 0);
 		rc.StoreDicomFile(gi.cfgStorage, Image("D1", "1", "2", "ivr"), 0);
+		// a last series with no image (no photometric interpretation) gets no record
+		string noImage = Path.Combine(Dcmtk.TempDir(), "noimage.dcm");
+		File.WriteAllBytes(noImage, Image("D1", "2", "3", "evr"));
+		Dcmtk.Run("dcmodify", "-nb -ea (0028,0004) " + noImage);
+		rc.StoreDicomFile(gi.cfgStorage, File.ReadAllBytes(noImage), 0);
 		StudyData study = Study(conn, "D1");
 		string disk = gi.cfgStorage.FindStorage(study.Storage);
 		string dirPath = disk + "\\" + study.StudyPath;
@@ -124,6 +139,8 @@ public class ServerTests
 		// one patient: the last root record is the first; neither IMAGE record links to a lower level
 		Assert.Equal(Regex.Match(dump, @"\(0004,1200\) up (\d+)").Groups[1].Value, Regex.Match(dump, @"\(0004,1202\) up (\d+)").Groups[1].Value);
 		Assert.Equal(2, Regex.Matches(dump, @"\(0004,1420\) up 0 ").Count);
+		// the only SERIES record written is the last of its study
+		Assert.Contains("(0004,1400) up 0 ", dump.Split(new[] { "(fffe,e000)" }, StringSplitOptions.None).Single(r => r.Contains("[SERIES")));
 
 		ImageData key = new ImageData();
 		key.StudyRowId = study.StudyRowId;
@@ -301,11 +318,22 @@ public class ServerTests
 		change.ImageType = "DERIVED";
 		Assert.Equal(1, new SqlImage(rc).Update(change));
 		Assert.Equal("DERIVED", new SqlImage(conn).Select(ikey).Single().ImageType);
+		// no row id: nothing is deleted or updated
+		Assert.Equal(0, new SqlImage(conn).Delete(new ImageData()));
+		Assert.Single(new SqlImage(conn).Select(ikey));
+		StudyData noRow = new StudyData();
+		noRow.StudyDescription = "ALL";
+		Assert.Equal(0, new SqlStudy(conn).Update(noRow));
+		Assert.NotEqual("ALL", Study(conn, "T1").StudyDescription);
 
 		SqlUsers users = new SqlUsers(conn);
 		UsersData user = new UsersData();
 		user.LoginID = "doctor";
 		users.Insert(user);
+		// a failed update does not show the password
+		user.Password = "secret1";
+		Exception failed = Assert.ThrowsAny<Exception>(() => new SqlUsers(new SqlConnectionEx(gi.SqlConnect)).Update(user));
+		Assert.DoesNotContain("secret1", failed.Message);
 		Assert.Equal(new string('0', 128), new string(users.Select(user.UserRowId, null, null, null, 0).Single().UserRole));
 		GroupsData group = new GroupsData();
 		group.GroupName = "CT";

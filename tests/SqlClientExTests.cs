@@ -49,6 +49,12 @@ public class SqlClientExTests
 		SqlBuilder d = new SqlBuilder("T");
 		d.AddWhere("AND", Id, 2);
 		Assert.Equal("DELETE FROM T WHERE (Id=2)", d.GetDeleteSQL());
+
+		// a number column takes only numbers, in every clause
+		Assert.Throws<FormatException>(() => d.AddWhere("AND", Num, "five"));
+		Assert.Throws<FormatException>(() => d.AddWhere("AND", Num, "1", "nine"));
+		Assert.Throws<FormatException>(() => d.AddWhereIN("AND", Id, "1,two"));
+		Assert.Throws<FormatException>(() => i.AddValues(Num, "seven"));
 	}
 
 	[Fact]
@@ -82,6 +88,16 @@ public class SqlClientExTests
 		new SqlCommandEx("DELETE FROM T WHERE (Id=3)", conn).ExecuteNonQuery();
 		conn.Commit();
 		Assert.Equal(2, new SqlCommandEx("select * FROM T", conn).ExecuteReaderEx(0).Count);
+		// a failed begin or commit reaches the caller
+		conn.BeginTransaction();
+		Assert.ThrowsAny<Exception>(() => conn.BeginTransaction());
+		conn.Commit();
+		Assert.ThrowsAny<Exception>(() => conn.Commit());
+
+		// NULL and REAL values read as null and as text
+		new SqlCommandEx("CREATE TABLE R (A int, B real)", conn).ExecuteNonQuery();
+		new SqlCommandEx("INSERT INTO R VALUES (NULL, 1.5)", conn).ExecuteNonQuery();
+		Assert.Equal(new string[] { null, 1.5.ToString() }, new SqlCommandEx("select * FROM R", conn).ExecuteReaderEx(0).Values[0]);
 		conn.Close();
 	}
 

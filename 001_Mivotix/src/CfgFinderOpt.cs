@@ -19,6 +19,7 @@ namespace Mivotix {
 		private int LayoutStackRow = 0;
 		private int LayoutTileCol = 0;
 		private int LayoutTileRow = 0;
+		private bool loadFailed = false;
 		public bool TitleBar = true;
 		public bool MenuBar = true;
 		public ArrayList ToolBarInfo = new ArrayList();
@@ -439,6 +440,7 @@ namespace Mivotix {
 				}
 			}
 			catch (Exception e) {
+				loadFailed = true;
 				MessageBox.Show(e.ToString(),this.GetXmlFileName(),MessageBoxButtons.OK,MessageBoxIcon.Error);
 			}
 		}
@@ -596,6 +598,7 @@ namespace Mivotix {
 							cfg.MouseMiddleFunc = this.MouseMiddleFunc;
 							cfg.MouseRightLeftFunc = this.MouseRightLeftFunc;
 							cfg.AutoFocus = this.AutoFocus;
+							cfg.DefaultSync = this.DefaultSync;
 						} else if (element.Equals("ToolBar")) {
 							// The same list objects are assigned, not copies. Every user's
 							// instance and this one then refer to the same ArrayList.
@@ -607,7 +610,8 @@ namespace Mivotix {
 						} else if (element.Equals("Annotation")) {
 							cfg.annotationInfo = this.annotationInfo;
 						}
-						cfg.Save();
+						// A file that failed to load is not overwritten with half-loaded values.
+						if (!cfg.loadFailed) cfg.Save();
 					}
 				}
 			} finally {

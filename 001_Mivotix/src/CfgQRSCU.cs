@@ -40,6 +40,7 @@ namespace Mivotix
 		public void Load()
 		{
 			QRSCUInfo q;
+			serverInfo.Clear();
 			try
 			{
 				Remoting.RemoteClient rc = new Remoting.RemoteClient(globalInfo.SqlConnect, globalInfo.UseRemoting);

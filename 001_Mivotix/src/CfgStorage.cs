@@ -239,6 +239,8 @@ namespace Mivotix
         /// </summary>
         public string GetActiveStorage(string Instance)
         {
+            if (items == null)
+                return null;
             for (int i = 0; i < items.Length; i++)
             {
                 StorageInfo storage = (StorageInfo)items[i];
@@ -283,6 +285,8 @@ namespace Mivotix
         /// </summary>
         public string FindStorage(string name)
         {
+            if (items == null)
+                return null;
             for (int i = 0; i < items.Length; i++)
             {
                 if (items[i].name.Equals(name))

@@ -43,10 +43,10 @@ namespace Mivotix
 		public int RepStatusNonExam = 40;	// レポート画像以外
 
 		private GlobalInfo globalInfo;
-		public ModalityInfo[]    ModalityItems;
-		public AnnotationItem[]  AnnotationItems;
-		public RepPriority[]     RepPriorityItems;
-		public RepStatus[]       RepStatusItems;
+		public ModalityInfo[]    ModalityItems    = new ModalityInfo[0];
+		public AnnotationItem[]  AnnotationItems  = new AnnotationItem[0];
+		public RepPriority[]     RepPriorityItems = new RepPriority[0];
+		public RepStatus[]       RepStatusItems   = new RepStatus[0];
 		public bool       LOGIN_AUTH = true;		// user authentication
 		public string SynapseURL = "";
 		public string TopPageURL = "";
@@ -182,7 +182,7 @@ namespace Mivotix
 				RemoteClient remote = new RemoteClient(globalInfo.SqlConnect, globalInfo.UseRemoting);
 				byte[] data = remote.LoadSystemFile(GetXmlFileName());
 				// An empty or absent file leaves every field at its current value. The item arrays
-				// then stay unassigned.
+				// then stay empty.
 				if (data == null || data.Length == 0)
 					return;
 
@@ -368,8 +368,8 @@ namespace Mivotix
 			nodeTmpDir.SetAttribute("path", TmpDir);
 			root.AppendChild(nodeTmpDir);
 			XmlElement nodeModality = doc.CreateElement("Modality");
-			// Save writes from the snapshot arrays, not the lists, so they must have been assigned
-			// by a successful Load.
+			// Save writes from the snapshot arrays, not the lists; they stay empty until a Load
+			// fills them.
 			for (int i = 0; i < ModalityItems.Length; i ++)
 			{
 				ModalityInfo item = (ModalityInfo)ModalityItems[i];

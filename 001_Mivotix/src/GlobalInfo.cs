@@ -126,7 +126,7 @@ namespace Mivotix
 
 		public string GetHostFromURL(string url)
 		{
-			string http = "http://";
+			string http = url.StartsWith("https://") ? "https://" : "http://";
 			int pos = url.IndexOf(http);
 			if (pos != 0)
 			{

@@ -13,12 +13,12 @@ public class CfgStoreSCP: CfgBase {
 	
 	private GlobalInfo globalInfo;
 	/// <summary>
-	/// items stays null when the file is missing, empty or unreadable, so Save would then fail on
-	/// items.Length.
+	/// items stays empty when the file is missing, empty or unreadable, so Save then writes an
+	/// empty Server list.
 	/// </summary>
-	public CfgStoreSCPItem[]	items;
+	public CfgStoreSCPItem[]	items = new CfgStoreSCPItem[0];
 	/// <summary>
-	/// serverArray is never cleared. Calling Load a second time appends the file's entries again.
+	/// serverArray is cleared at the start of each Load.
 	/// </summary>
 	System.Collections.ArrayList serverArray = new System.Collections.ArrayList();
 	public CfgStoreSCP(GlobalInfo globalInfo){
@@ -30,6 +30,7 @@ public class CfgStoreSCP: CfgBase {
 	}
 	public void Load()
 	{
+		serverArray.Clear();
 		try{
 			Mivotix.Remoting.RemoteClient client= new Mivotix.Remoting.RemoteClient(globalInfo.SqlConnect ,globalInfo.UseRemoting);
 			byte[] b = client.LoadSystemFile(GetXmlFileName());

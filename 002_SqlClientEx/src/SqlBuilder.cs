@@ -58,7 +58,7 @@ namespace SqlClientEx
             }
             else
             {
-                where.Append("(" + col.ColumnName + "=" + value + ")");
+                where.Append("(" + col.ColumnName + "=" + long.Parse(value) + ")");
             }
 
 
@@ -90,7 +90,11 @@ namespace SqlClientEx
             {
                 where.Append(" " + ope + " ");
             }
-            where.Append("(" + col.ColumnName + " IN (" + value + "))");
+            // Each item of the comma list is written as the literal AddWhere would write.
+            string[] items = value.Split(',');
+            for (int i = 0; i < items.Length; i++)
+                items[i] = IsStringType(col.ColumnType) ? "'" + items[i].Replace("'", "''") + "'" : long.Parse(items[i]).ToString();
+            where.Append("(" + col.ColumnName + " IN (" + string.Join(",", items) + "))");
             return 0;
         }
         public int AddWhere(string ope, SqlColumn col, string value1, string value2)
@@ -109,7 +113,7 @@ namespace SqlClientEx
             }
             else
             {
-                where.Append("(" + col.ColumnName + " BETWEEN " + value1 + " AND " + value2 + ")");
+                where.Append("(" + col.ColumnName + " BETWEEN " + long.Parse(value1) + " AND " + long.Parse(value2) + ")");
             }
             return 0;
         }
@@ -147,7 +151,7 @@ namespace SqlClientEx
         public int AddValues(SqlColumn col, string value)
         {
             if (value != null)
-                value = value.Replace("'", "''");
+                value = IsStringType(col.ColumnType) ? value.Replace("'", "''") : long.Parse(value).ToString();
             valueArray.Add(new ClassValue(col, value));
             return 0;
         }

@@ -107,7 +107,11 @@ namespace SqlClientEx
                 for (int i = 0; i < count; i++)
                 {
                     dt = dr.GetFieldType(i);
-                    if (dt == typeof(Int16))
+                    if (dr.IsDBNull(i))
+                    {
+                        row[i] = null;
+                    }
+                    else if (dt == typeof(Int16))
                     {
                         row[i] = dr.GetInt16(i).ToString();
                     }
@@ -125,7 +129,7 @@ namespace SqlClientEx
                     }
                     else
                     {
-                        row[i] = dr.GetString(i);
+                        row[i] = dr.GetValue(i).ToString();
                     }
                 }
                 
@@ -181,7 +185,11 @@ namespace SqlClientEx
                 for (int i = 0; i < count; i++)
                 {
                     dt = dr.GetFieldType(i);
-                    if (dt == typeof(Int16))
+                    if (dr.IsDBNull(i))
+                    {
+                        row[i] = null;
+                    }
+                    else if (dt == typeof(Int16))
                     {
                         row[i] = dr.GetInt16(i).ToString();
                     }
@@ -199,7 +207,7 @@ namespace SqlClientEx
                     }
                     else
                     {
-                        row[i] = dr.GetString(i);
+                        row[i] = dr.GetValue(i).ToString();
                     }
                 }
 

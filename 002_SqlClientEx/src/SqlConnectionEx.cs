@@ -129,6 +129,7 @@ namespace SqlClientEx
             catch (Exception ex)
             {
                 Mivotix.Trace.MivotixTrace.LogError("DATABASE BeginTransaction ERROR", ex.ToString());
+                throw;
             }
         }
         /// <summary>
@@ -162,6 +163,7 @@ namespace SqlClientEx
             catch (Exception ex)
             {
                 Mivotix.Trace.MivotixTrace.LogError("DATABASE commit ERROR", ex.ToString());
+                throw;
             }
         }
 

@@ -146,6 +146,7 @@ namespace Mivotix.Remoting
 					Mivotix.Data.Table.SeriesData key = new Mivotix.Data.Table.SeriesData();
 					key.StudyRowId = StudyRowId;
 					Mivotix.Data.Table.SeriesData[] SerList = sqlSer.Select(key, 0);
+					Dataset lastSe = null;
 					for (int s=0;s<SerList.Length;++s) {
 						long SeriesRowId = SerList[s].SeriesRowId;
 
@@ -161,6 +162,7 @@ namespace Mivotix.Remoting
 							continue;
 						}
 						Dataset se = new Dataset();
+						lastSe = se;
 						dirInfo = se;
 						len = CreateDirSeries(se, len, SerList[s]);
 						root.AddItem(se);
@@ -177,9 +179,14 @@ namespace Mivotix.Remoting
 						}
 						se.Remove(Tags.OffsetOfTheNextDirectoryRecord);
 						// The series offset is also set from the last image written. It uses
-						// SerList.Length, which still counts any skipped series.
+						// SerList.Length, which still counts any skipped series, so the last
+						// series written gets 0 below.
 						ofst = (s+1)<SerList.Length ? len : 0;
 						se.PutUL(Tags.OffsetOfTheNextDirectoryRecord,	ofst);
+					}
+					if (lastSe != null) {
+						lastSe.Remove(Tags.OffsetOfTheNextDirectoryRecord);
+						lastSe.PutUL(Tags.OffsetOfTheNextDirectoryRecord,	0);
 					}
 					st.Remove(Tags.OffsetOfTheNextDirectoryRecord);
 					ofst = (d+1)<StuData.Length ? len : 0;

@@ -83,9 +83,9 @@ namespace Mivotix.Remoting
                     SeriesPath = "";
                 }
             }
-            catch
+            catch (Exception e)
             {
-                throw new Exception(sqlstr);
+                throw new Exception(sqlstr + e.ToString());
             }
             return 0;
         }

@@ -129,6 +129,10 @@ namespace Mivotix.Remoting
                     {
                         StudyPath = "";
                     }
+                    if (ModalitiesInStudy == null)
+                    {
+                        ModalitiesInStudy = "";
+                    }
                     if (StudyRowId == 0)
                     {
                         return -1;
@@ -141,11 +145,9 @@ namespace Mivotix.Remoting
                     return 0;
                 }
             }
-            catch
+            catch (Exception e)
             {
-                // The message carries sql, which is still empty here, and the original exception
-                // is dropped.
-                throw new Exception(sql);
+                throw new Exception(sql + e.ToString());
             }
 
         }

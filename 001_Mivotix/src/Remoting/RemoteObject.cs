@@ -638,6 +638,7 @@ namespace Mivotix.Remoting
 			echo.MaxPduLength = MaxPduLength;
 			if(!echo.Open())
 			{
+				conn.Close();
 				return null;
 			}
 

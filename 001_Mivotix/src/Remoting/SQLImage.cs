@@ -519,6 +519,7 @@ namespace Mivotix.Remoting
         public int Delete(ImageData query)
         {
             SqlBuilder sql = new SqlBuilder(Image.TableName);
+            if (query.ImageRowId == -1 && query.SeriesRowId == -1 && query.StudyRowId == -1) return 0;
 
             if( query.ImageRowId != -1 )
             {

@@ -255,9 +255,8 @@ namespace Mivotix.Remoting
 			string sqlstr="";
 			try {
 				SqlBuilder sql=new SqlBuilder(Study.TableName);
-				if (data.StudyRowId != -1 ) {
-					sql.AddWhere("AND",Study.StudyRowId,data.StudyRowId);
-				}
+				if (data.StudyRowId == -1 ) return 0;
+				sql.AddWhere("AND",Study.StudyRowId,data.StudyRowId);
 				DataCopy(data,sql);
 				sqlstr=sql.GetUpdateSQL();
 				System.Console.WriteLine("sqlstr="+sqlstr);

@@ -91,9 +91,9 @@ namespace Mivotix.Remoting
             }
             catch (Exception ex)
             {
-                // The message starts with the SQL text, which can hold the Password value added
-                // above.
-                throw new Exception(sqlstr + ex.ToString());
+                // The SQL text is left out of the message, because it can hold the Password value
+                // added above.
+                throw new Exception(ex.ToString());
             }
         }
 
@@ -144,7 +144,8 @@ namespace Mivotix.Remoting
             }
             catch (Exception ex)
             {
-                throw new Exception(sqlstr + ex.ToString());
+                // As in Update, the SQL text with the Password value is left out.
+                throw new Exception(ex.ToString());
             }
         }
 

@@ -186,8 +186,8 @@ namespace Mivotix.Remoting
 				orgpath = storagePath + image.GetImagePath();
 				// The branch is chosen by the file meta transfer syntax: JPEG and the uncompressed
 				// syntaxes other than Explicit VR little endian are stored as RLE, Explicit VR little
-				// endian and RLE are stored as they are. Syntaxes not listed leave the file unmoved,
-				// yet the rows still commit.
+				// endian and RLE are stored as they are. A syntax not listed, or none, fails the store:
+				// the rows roll back and the source stays.
 				if (transferSyntaxUID!="") {
 					DcmEncoder enc=new DcmEncoder();
 					DcmDecoder dec=new DcmDecoder();
@@ -273,7 +273,15 @@ namespace Mivotix.Remoting
 							}
 							break;
 						}
+						default:
+						{
+							MivotixTrace.LogError("転送構文 ERROR "+dcmFile);
+							throw new Exception("転送構文 ERROR "+srcTransferSyntaxUID);
+						}
 					}
+				} else {
+					MivotixTrace.LogError("転送構文 ERROR "+dcmFile);
+					throw new Exception("転送構文 ERROR");
 				}
 ////////////////////////////////
 //古いdicomdirを削除する。
