@@ -76,6 +76,7 @@ public class CodecTests
 		Assert.Equal(expected, raw.Take(expected.Length).ToArray());
 		if (mode == "+el")
 			Assert.Equal(Pixels(src), expected);
+		Assert.Null(new DcmDecoder().DecompressJpg(ds, ((byte[])frames[0]).Take(20).ToArray()));
 	}
 
 	[Theory]
@@ -92,6 +93,7 @@ public class CodecTests
 		byte[] raw = new DcmDecoder().DecompressRle(ds, (byte[])new DcmDecoder().GetFragmentData(ds)[0]);
 		byte[] expected = Pixels(src);
 		Assert.Equal(expected, raw.Take(expected.Length).ToArray());
+		Assert.Null(new DcmDecoder().DecompressRle(ds, new byte[] { 9, 0, 0, 0, 64, 0, 0, 0 }));
 	}
 
 	[Fact]
@@ -134,6 +136,7 @@ public class CodecTests
 
 		Assert.NotEqual(0, enc.crle(Path.Combine(dir, "missing.dcm"), Path.Combine(dir, "x.dcm")));
 		Assert.NotEqual(0, dec._dcmdjpeg(Path.Combine(dir, "missing.dcm"), Path.Combine(dir, "y.dcm")));
+		Assert.NotEqual(0, dec._dcmdrle(true, Path.Combine(dir, "missing.dcm"), Path.Combine(dir, "z.dcm")));
 	}
 
 	[Fact]

@@ -15,14 +15,14 @@ namespace Mivotix.Data.Table
         /*************************/
         public static SqlColumn FindColumn(string name)
         {
-            // Reflection lists every public static field. TableName is a string, so a call with
-            // "TableName" would throw InvalidCastException at the cast.
+            // Reflection lists every public static field; only the SqlColumn ones are columns, so
+            // "TableName" gives the fallback below.
             FieldInfo[]  fields = typeof(Series).GetFields(BindingFlags.Static | BindingFlags.Public);
             foreach(FieldInfo field in fields)
             {
                 // Ordinal, case-sensitive match against the C# field name; the name must match the
                 // field exactly.
-                if(field.Name.Equals(name))
+                if(field.Name.Equals(name) && field.FieldType == typeof(SqlColumn))
                 {
                     return (SqlColumn)field.GetValue(null);
                 }

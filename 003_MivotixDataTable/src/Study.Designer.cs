@@ -104,7 +104,7 @@ namespace Mivotix.Data.Table
     public static SqlColumn FindColumn(string name) {
       FieldInfo[] fields = typeof(Study).GetFields(BindingFlags.Static | BindingFlags.Public);
       foreach (FieldInfo field in fields) {
-        if (field.Name.Equals(name)) {
+        if (field.Name.Equals(name) && field.FieldType == typeof(SqlColumn)) {
           return (SqlColumn)field.GetValue(null);
         }
       }

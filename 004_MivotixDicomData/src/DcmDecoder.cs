@@ -51,7 +51,14 @@ namespace Mivotix.Dicom.Data
                     startInfo.Arguments = QuoteArgument(inputFile) + " " + QuoteArgument(outPutFile);
                     using (Process p = Process.Start(startInfo))
                     {
-                        p.WaitForExit(MaxRunTime);    //最多执行30秒.
+                        //最多执行30秒, 超时则结束进程.
+                        if (!p.WaitForExit(MaxRunTime))
+                        {
+                            p.Kill();
+                            return -1;
+                        }
+                        if (p.ExitCode != 0)
+                            return -1;
                     }
                 }
                 catch
@@ -155,6 +162,8 @@ namespace Mivotix.Dicom.Data
 
             int iRet = djpeg(jpeg, jpeg.Length, lpOutBuf, Photometric,
             i_BitsAllocated, i_BitsStored, SamplesPerPixel);
+            if (iRet != 0)
+                return null;
 
             return lpOutBuf;
         }
@@ -190,8 +199,9 @@ namespace Mivotix.Dicom.Data
 
             try
             {
-                drle(rle, rle.Length, nBytesPerSample,lpOutBuf,
-                    nRawLen, PlanarConfiguration);
+                if (drle(rle, rle.Length, nBytesPerSample,lpOutBuf,
+                    nRawLen, PlanarConfiguration) != 0)
+                    return null;
             }
             catch
             {
