@@ -138,9 +138,19 @@ public class ViewTests
 		view.dcmData = data;
 		view.StudyRowId = sd.StudyRowId;
 		view.AccessionNumber = "V1";
-		Assert.Null(view.GetImageData());	// no series chosen yet, but the study is now loaded
+		System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+		System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");	// decimal comma
+		try
+		{
+			Assert.Null(view.GetImageData());	// no series chosen yet, but the study is now loaded
+		}
+		finally
+		{
+			System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+		}
 		DcmDataImage[] images = data.GetStudyData().DcmDataSeriesList[0].DcmDataImageList;
 		Assert.Equal(2, images.Length);
+		Assert.Equal(new[] { -10.5f, 20f, 30.25f }, images[0].ImagePosition);
 		Assert.All(images, i => Assert.Equal(DcmData.DcmMode.SOLID_SERVER, i.dcmMode));
 		foreach (DcmDataImage i in images)
 			Assert.True(DcmImageLoader.LoadImage(i, 0, gi));
@@ -193,6 +203,16 @@ public class ViewTests
 		Assert.Equal(0, bmp.GetPixel(2, 40).G);		// the dark ramp
 		view.ChangeWindowing(10, 0);
 		Assert.NotEqual(10f, img.WindowWidth);
+
+		// signed samples -100 and 100 through a VOI LUT of two entries, 0 and 65535
+		string signed = Ct(Dcmtk.TempDir(), "sv.dcm", rows: 1, cols: 2);
+		string dump = File.ReadAllText(signed + ".dump").Replace("(0028,0103) US 0", "(0028,0103) US 1").Replace("[-1024]", "[0]");
+		File.WriteAllText(signed + ".dump", dump.Substring(0, dump.IndexOf("(7fe0,0010)")) +
+			"(0028,3010) SQ (Sequence with explicit length #=1)\n(fffe,e000) na (Item with explicit length #=2)\n(0028,3002) US 2\\0\\16\n" +
+			"(0028,3006) US 0\\65535\n(fffe,e00d) na (ItemDelimitationItem)\n(fffe,e0dd) na (SequenceDelimitationItem)\n(7fe0,0010) OW ff9c\\0064\n");
+		Dcmtk.Run("dump2dcm", "--write-xfer-little " + signed + ".dump " + signed);
+		Bitmap lut = Render(View(gi, Load(gi, signed)));
+		Assert.Equal(new[] { 0, 255 }, new[] { (int)lut.GetPixel(0, 0).G, lut.GetPixel(1, 0).G });
 	}
 
 	[Fact]
@@ -236,6 +256,7 @@ public class ViewTests
 		DcmColorMap map = new DcmColorMap();
 		map.SetColorMap(Enumerable.Range(0, 768).Select(i => (byte)(i % 3 == 0 ? i / 3 : 0)).ToArray());
 		view.ReverseBW(false);
+		Assert.Null(img.ModifyData.PhotometricInterpretation);	// reversal undone: nothing to save
 		view.ColorMap(map);
 		Color c = Render(view).GetPixel(disc[3].X, disc[3].Y);
 		Assert.True(c.R > 200 && c.G == 0);
@@ -244,6 +265,17 @@ public class ViewTests
 		Assert.Equal(new[] { 1000f, 2000f }, new[] { img.WindowCenter, img.WindowWidth });
 		Assert.Equal(new[] { 48, 64, 0 }, new[] { img.Rows, img.Columns, img.rotateTurn });
 		Assert.Equal(fitted, view.Location);	// Undo's Fit places the un-turned size
+		view.Zoom = 0.1f;
+		view.ChangeZoom(120);	// a wheel notch out past zero is not taken
+		Assert.Equal(0.1f, view.Zoom);
+
+		// scaling to the same size keeps the last column and row; enlarging fills them
+		byte[] ramp = Enumerable.Range(0, 12).SelectMany(i => BitConverter.GetBytes((short)(i * 10))).ToArray();	// 4x3
+		Assert.Equal(ramp, DcmScale.Bilinear16D(ramp, 4, 3, 4, 3));
+		Assert.Equal(ramp, DcmScale.Bilinear16F(ramp, 4, 3, 4, 3));
+		byte[] rgb = Enumerable.Range(1, 36).Select(i => (byte)i).ToArray();
+		Assert.Equal(rgb, DcmScale.Bilinear24(rgb, 4, 3, 4, 3));
+		Assert.Equal(ramp.Skip(22), DcmScale.NearestNeighbor16F(ramp, 4, 3, 8, 6).Skip(94));
 	}
 
 	[Fact]
@@ -282,6 +314,7 @@ public class ViewTests
 		DcmSliceLine line = new DcmSliceLine();
 		Assert.True(line.CalcSliceLine(coronal, axial), "slice");
 		Assert.False(new DcmSliceLine().CalcSliceLine(axial, axial));
+		Assert.False(new DcmSliceLine().CalcSliceLine(coronal, Load(gi, Ct(dir, "np.dcm", ipp: ""))));	// no position
 
 		// a sagittal slice 16 mm from the axial's left edge, 64 columns (32 mm) long along y: on the
 		// axial it runs down column 32 to row 64; on a turned axial of 0.6\0.4 spacing it lies on row 40
@@ -350,15 +383,35 @@ public class ViewTests
 				s.SetParam(view);
 				for (int i = 0; i < pts.Length; i += 2)
 					s.MouseDown(Click(pts[i], pts[i + 1], i + 2 == pts.Length ? lastClicks : 1));
-				return s._TEXT;
+				string text = s._TEXT;
+				s.UnSelect();
+				Assert.True(s.Select(new PointF(255, 255), PointF.Empty), s.GetType().Name + " box dragged up-left");
+				s.UnSelect();
+				return text;
+			};
+			Func<DcmShapeItem, float> labelMove = delegate(DcmShapeItem s)
+			{
+				float x = s._TEXT_RECT.X;
+				s.Select(new PointF(255, 255), PointF.Empty);
+				s.MouseDown(Click(20, 20));
+				s.MouseMove(new MouseEventArgs(MouseButtons.Left, 0, 25, 20, 0));
+				s.UnSelect();
+				return s._TEXT_RECT.X - x;
 			};
 			Assert.Equal("10mm", place(new DcmShapeMeasureDistance(control, view, null), new float[] { 10, 30, 30, 30 }, 1));
-			Assert.Equal("120°", place(new DcmShapeMeasureAngle3(control, view, null), new float[] { 30, 20, 10, 20, 0, 37 }, 1));
+			DcmShapeItem angle3 = new DcmShapeMeasureAngle3(control, view, null);
+			Assert.Equal("120°", place(angle3, new float[] { 30, 20, 10, 20, 0, 37 }, 1));
+			Assert.Equal(5, labelMove(angle3));	// the whole shape moves with its label
+			Assert.Equal("0°", place(new DcmShapeMeasureAngle4(control, view, null), new float[] { 10, 10, 10, 10, 0, 30, 10, 12 }, 1));	// a zero-length line
 			Assert.Equal("60°", place(new DcmShapeMeasureAngle4(control, view, null), new float[] { 0, 40, 10, 40, 0, 30, 10, 12 }, 1));
 			Assert.Equal("63°", place(new DcmShapeMeasureAngle4(control, view, null), new float[] { 10, 0, 0, 0, 0, 0, 10, 20 }, 1));	// 63.43° with the first line drawn backwards
-			Assert.Contains("25", place(new DcmShapeMeasureArea(control, view, null), new float[] { 30, 30, 40, 30, 40, 40, 30, 40 }, 2));
+			DcmShapeItem area = new DcmShapeMeasureArea(control, view, null);
+			Assert.Contains("25", place(area, new float[] { 30, 30, 40, 30, 40, 40, 30, 40 }, 2));
+			Assert.Equal(5, labelMove(area));
 			Assert.Equal("1:2.00", place(new DcmShapeMeasureRatioLine(control, view, null), new float[] { 10, 40, 15, 40, 10, 44, 20, 44 }, 1));
-			Assert.Equal("CTR:55.56%", place(new DcmShapeMeasureCTR(control, view, null), new float[] { 0, 5, 10, 5, 60, 5, 90, 5 }, 1));
+			DcmShapeItem ctr1 = new DcmShapeMeasureCTR(control, view, null);
+			Assert.Equal("CTR:55.56%", place(ctr1, new float[] { 0, 5, 10, 5, 60, 5, 90, 5 }, 1));
+			Assert.Equal(5, labelMove(ctr1));
 			view._Zoom = 2;	// the CTR label is kept in image coordinates: centred under the lines at any zoom
 			DcmShapeItem ctr = new DcmShapeMeasureCTR(control, view, null);
 			place(ctr, new float[] { 20, 10, 40, 10, 80, 10, 100, 10 }, 1);
@@ -406,10 +459,31 @@ public class ViewTests
 					s.MouseDown(Click(10, 30, 2));
 				}
 				Assert.True(s.IsComplete(), s.GetType().Name);
+				s.UnSelect();
+				Assert.True(s.Select(new PointF(60, 50), PointF.Empty), s.GetType().Name + " box dragged up-left");
+				if (s is DcmShapeDrawingText)
+				{
+					float x = s._TEXT_RECT.X;
+					s.MouseDown(Click(20, 20));
+					s.MouseMove(new MouseEventArgs(MouseButtons.Left, 0, 25, 20, 0));
+					Assert.Equal(x + 5, s._TEXT_RECT.X);
+				}
+				s.UnSelect();
 				int now = Lit(Render(view), new Rectangle(0, 0, 128, 128));
 				Assert.True(now > 10, s.GetType().Name + " " + now);
 				if (s is DcmShapeDrawingCircle) Assert.NotEqual(lit, now);	// an ellipse, not the square's rectangle
 				lit = now;
+			}
+
+			// the bottom-right handle dragged past the top-left corner: a click inside still hits
+			foreach (DcmShapeItem s in new[] { shapes[2], shapes[5] })
+			{
+				s.Select(new PointF(40, 30), new PointF(40, 30));
+				s.MouseDown(Click(40, 30));
+				s.MouseMove(new MouseEventArgs(MouseButtons.Left, 0, -20, -20, 0));
+				s.UnSelect();
+				Assert.True(s.Select(new PointF(-5, -5), new PointF(-5, -5)), s.GetType().Name);
+				s.UnSelect();
 			}
 
 			view.dcmShapeItems.items.Clear();

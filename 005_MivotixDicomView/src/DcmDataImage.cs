@@ -171,12 +171,17 @@ namespace Mivotix.Dicom.View
 				return _IsColorReverse;
 			}
 
-			// Whatever the value assigned, the pending PhotometricInterpretation is the opposite
-			// of the stored one, so setting false still records a flip. The two checks compare the
-			// unchanged stored value, so at most one of them fires.
+			// Setting true makes the pending PhotometricInterpretation the opposite of the stored
+			// one; setting false drops it again. The two checks compare the unchanged stored
+			// value, so at most one of them fires.
 			set
 			{
 				_IsColorReverse = value;
+				if (!value)
+				{
+					this.ModifyData.PhotometricInterpretation = null;
+					return;
+				}
 
 				if (this.PhotometricInterpretation.Equals("MONOCHROME1"))
 				{

@@ -218,7 +218,7 @@ namespace Mivotix.Dicom.View
 			{
 				str = ReadString(vr, len, "");
 				if( str.Length > 0 )
-					return float.Parse(str);
+					return float.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
 				else
 					return def;
 			}
@@ -263,7 +263,7 @@ namespace Mivotix.Dicom.View
 				{
 					if( fs[i].Equals("") )
 						return def;
-					dots[i] = float.Parse(fs[i]);
+					dots[i] = float.Parse(fs[i], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				return dots;
 			}
@@ -411,13 +411,14 @@ namespace Mivotix.Dicom.View
 				ser.SeriesRowId = ReadLong(vr, len, 0);
 				break;
 			case	(int)DcmTags.PROTOCOL_NAME_TAG:
-				// This tag goes to the series or the image by the type already read in this item.
-				// If it comes first in the item, or for other record types, the bytes are not
-				// consumed.
+				// This tag goes to the series or the image by the type already read in this item;
+				// for other record types the value is skipped.
 				if( DirectoryRecordType.Equals("SERIES") )
 					ser.ProtocolName = ReadString(vr, len, null);
 				else if( DirectoryRecordType.Equals("IMAGE") )
 					img.ProtocolName = ReadString(vr, len, null);
+				else
+					ReadSkip(len);
 				break;
 
 			case	(int)DcmTags.STUDY_INSTANCE_UID_TAG:

@@ -51,9 +51,9 @@ namespace Mivotix.Dicom.View
 				{
 					int ret;
 
-					// Images of this SOP class skip the series-time step and go straight to
-					// instance number.
-					if(!img1.SOPClassUID.Equals("1.2.840.10008.5.1.4.1.1.12.2")) {
+					// A pair with an image of this SOP class skips the series-time step and goes
+					// straight to instance number.
+					if(!img1.SOPClassUID.Equals("1.2.840.10008.5.1.4.1.1.12.2") && !img2.SOPClassUID.Equals("1.2.840.10008.5.1.4.1.1.12.2")) {
 						// シリーズ時間で比較
 						// CT,MRの場合の不具合修正
 						if(img1.SeriesTime != "" && img2.SeriesTime != "")

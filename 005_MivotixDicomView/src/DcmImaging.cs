@@ -43,8 +43,7 @@ namespace Mivotix.Dicom.View
                             dcmDataImage.NeedCalcWWWC = false;
                         }
 
-                        // PixelRepresentation 1 means signed samples. The VOILUT branch reads the
-                        // buffer as ushort, so only the non-LUT path actually sign-extends.
+                        // PixelRepresentation 1 means signed samples.
                         if (dcmDataImage.PixelRepresentation == 1)
                         {
                             if (dcmDataImage.VOILUT == null) { return dcm2bmp_s16(dcmDataImage, FrameIndex, zoom); }
@@ -321,7 +320,7 @@ namespace Mivotix.Dicom.View
         }
         /// <summary>
         /// Same as the signed path, but with a VOI lookup applied after rescale and before
-        /// windowing. The raw samples are read as ushort, and the custom colour map is not used.
+        /// windowing. The custom colour map is not used.
         /// </summary>
         unsafe static Bitmap dcm2bmp_s16_LUT(DcmDataImage dcmDataImage, int FrameIndex, float zoom)
         {
@@ -379,7 +378,7 @@ namespace Mivotix.Dicom.View
 
             fixed (byte* byteBitmap = pixel)
             {
-                ushort* pImage = (ushort*)byteBitmap;
+                short* pImage = (short*)byteBitmap;
                 int x, y;
 
                 int pixelValue = 0;
@@ -399,9 +398,9 @@ namespace Mivotix.Dicom.View
                         pixelValue = (*(pImage++));
                         if (s != 1 || b != 0)
                             pixelValue = (int)(pixelValue * s + b);
-                        // The rescaled value is used directly as the lookup index, so it must be
-                        // non-negative and within the table's length.
-                        pixelValue = dcmDataImage.VOILUT[pixelValue];
+                        // The rescaled value is the lookup index, held inside the table: values
+                        // below it take the first entry and values above it the last.
+                        pixelValue = dcmDataImage.VOILUT[System.Math.Max(0, System.Math.Min(pixelValue, dcmDataImage.VOILUT.Length - 1))];
                         if (pixelValue < wl) pBitmap[pixelIndex++] = Transparent;
                         else if (pixelValue > wh) pBitmap[pixelIndex++] = Opaque;
                         else
@@ -634,7 +633,7 @@ namespace Mivotix.Dicom.View
                             pixelValue = (int)(pixelValue * s + b);
                         // The index must lie within the lookup table after rescale; a negative
                         // intercept can push it below zero.
-                        pixelValue = dcmDataImage.VOILUT[pixelValue];
+                        pixelValue = dcmDataImage.VOILUT[System.Math.Max(0, System.Math.Min(pixelValue, dcmDataImage.VOILUT.Length - 1))];
                         if (pixelValue < wl) pBitmap[pixelIndex++] = Transparent;
                         else if (pixelValue > wh) pBitmap[pixelIndex++] = Opaque;
                         else

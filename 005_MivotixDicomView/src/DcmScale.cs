@@ -375,10 +375,14 @@ namespace Mivotix.Dicom.View {
 					v0 = y / yscale;
 					y0 = (int)v0;
 					dypos = (v0 - y0);
+					// The last source row or column has no neighbour past it: the pair before it
+					// is used, with all the weight on the edge.
+					if (y0 + 1 >= srcHeight && y0 > 0) { y0 = srcHeight - 2; dypos = 1; }
 					for (x = 0; x < dstWidth; x++) {
 						u0 = (float)x / xscale;
 						x0 = (int)u0;
 						dxpos = (u0 - x0);
+						if (x0 + 1 >= srcWidth && x0 > 0) { x0 = srcWidth - 2; dxpos = 1; }
 
 						if (u0 >= 0 && x0 + 1 < srcWidth && v0 >= 0 && y0 + 1 < srcHeight) {
 							dstPtr[y * dstWidth + x] = (short)((srcPtr[y0 * srcWidth + x0] * (1 - dxpos) * (1 - dypos)) +
@@ -410,10 +414,14 @@ namespace Mivotix.Dicom.View {
 					v0 = y / yscale;
 					y0 = (int)v0;
 					dypos = (v0 - y0);
+					// The last source row or column has no neighbour past it: the pair before it
+					// is used, with all the weight on the edge.
+					if (y0 + 1 >= srcHeight && y0 > 0) { y0 = srcHeight - 2; dypos = 1; }
 					for (x = 0; x < dstWidth; x++) {
 						u0 = (float)x / xscale;
 						x0 = (int)u0;
 						dxpos = (u0 - x0);
+						if (x0 + 1 >= srcWidth && x0 > 0) { x0 = srcWidth - 2; dxpos = 1; }
 
 						pos = (y * dstWidth + x) * 3;
 						pos0 = (y0 * srcWidth + x0) * 3;
@@ -460,10 +468,14 @@ namespace Mivotix.Dicom.View {
 					v0 = y / yscale;
 					y0 = (int)v0;
 					dypos = (v0 - y0);
+					// The last source row or column has no neighbour past it: the pair before it
+					// is used, with all the weight on the edge.
+					if (y0 + 1 >= srcHeight && y0 > 0) { y0 = srcHeight - 2; dypos = 1; }
 					for (x = 0; x < dstWidth; x++) {
 						u0 = (float)(x / xscale);
 						x0 = (int)u0;
 						dxpos = (u0 - x0);
+						if (x0 + 1 >= srcWidth && x0 > 0) { x0 = srcWidth - 2; dxpos = 1; }
 
 						if (u0 >= 0 && x0 + 1 < srcWidth && v0 >= 0 && y0 + 1 < srcHeight) {
 							dstPtr[y * dstWidth + x] = (short)((srcPtr[y0 * srcWidth + x0] * (1.0 - dxpos) * (1.0 - dypos)) +
@@ -493,9 +505,12 @@ namespace Mivotix.Dicom.View {
 				for (y = 0; y < dstHeight; y++) {
 					v0 = y / yscale;
 					y0 = (int)(v0 + 0.5);
+					// Rounding can reach the source size past the last row or column: that one is used.
+					if (y0 >= srcHeight) y0 = srcHeight - 1;
 					for (x = 0; x < dstWidth; x++) {
 						u0 = (float)(x / xscale);
 						x0 = (int)(u0 + 0.5);
+						if (x0 >= srcWidth) x0 = srcWidth - 1;
 
 						if (x0 >= 0 && x0 < srcWidth && y0 >= 0 && y0 < srcHeight) {
 							dstPtr[y * dstWidth + x] = srcPtr[y0 * srcWidth + x0];

@@ -306,7 +306,8 @@ namespace Mivotix.Dicom.View
 		public override int HitTestAll(PointF ps, PointF pe)
 		{
 			// Width and height are negative when the second point lies above or to the left of the
-			// first. RectangleF.Contains then returns false.
+			// first, so the handles stay on _P[0] and _P[1]; the interior test uses the spanned
+			// rectangle.
 			RectangleF rc	= new RectangleF(this._P[0].X, this._P[0].Y, this._P[1].X - this._P[0].X, this._P[1].Y - this._P[0].Y);
 
 			PointF lt	= new PointF(rc.Left, rc.Top);
@@ -333,13 +334,13 @@ namespace Mivotix.Dicom.View
 				else if(HitTest(ps, bc))	return (int)SELECT_MODE.BC;
 				else if(HitTest(ps, lc))	return (int)SELECT_MODE.LC;
 				else if(HitTest(ps, rc_))	return (int)SELECT_MODE.RC;
-				else if(rc.Contains(ps))	return (int)SELECT_MODE.CIRCLE;
+				else if(SpanRect(this._P[0], this._P[1]).Contains(ps))	return (int)SELECT_MODE.CIRCLE;
 			}
 			else
 			{
-				// Any handle inside the drag box selects the whole shape. The box grows from ps by
-				// pe minus ps, so dragging up or left gives it a negative size.
-				RectangleF rc2	= new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
+				// Any handle inside the drag box selects the whole shape, in whichever direction the
+				// box was dragged.
+				RectangleF rc2	= SpanRect(ps, pe);
 				if(rc2.Contains(lt))		return (int)SELECT_MODE.ALL;
 				else if(rc2.Contains(rt))	return (int)SELECT_MODE.ALL;
 				else if(rc2.Contains(lb))	return (int)SELECT_MODE.ALL;

@@ -231,7 +231,7 @@ namespace Mivotix.Dicom.View
             else
             {
                 // A box selection selects the whole arrow when it contains either end.
-                RectangleF r1 = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
+                RectangleF r1 = SpanRect(ps, pe);
 
                 if (r1.Contains(_P[0])) { return (int)SELECT_MODE.ALL; }
                 if (r1.Contains(_P[1])) { return (int)SELECT_MODE.ALL; }

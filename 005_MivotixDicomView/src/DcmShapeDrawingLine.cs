@@ -174,9 +174,7 @@ namespace Mivotix.Dicom.View
 			}
 			else
 			{
-				// Width or height is negative when dragging up or left, and Contains then never
-				// matches.
-				RectangleF r = new RectangleF(ps.X, ps.Y, pe.X-ps.X, pe.Y-ps.Y);
+				RectangleF r = SpanRect(ps, pe);
 				if (r.Contains(_P[0]))
 					return (int)SELECT_MODE.ALL;
 				if (r.Contains(_P[1]))

@@ -188,7 +188,7 @@ namespace Mivotix.Dicom.View
 			}
 			else
 			{
-				RectangleF rect = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
+				RectangleF rect = SpanRect(ps, pe);
 				for (int i = 0; i < _P.Length; i++)
 				{
 					// One vertex inside the band is enough to select the whole polygon.

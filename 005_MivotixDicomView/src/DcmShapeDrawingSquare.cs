@@ -197,8 +197,8 @@ namespace Mivotix.Dicom.View
         public override int HitTestAll(PointF ps, PointF pe)
         {
             // Built from _P[0] as origin and _P[1] - _P[0] as size, so the width or height goes
-            // negative once a handle is dragged past the opposite edge; Left/Right and Top/Bottom
-            // then no longer match _P[0] and _P[1].
+            // negative once a handle is dragged past the opposite edge; the handles stay on _P[0]
+            // and _P[1], and the interior test uses the spanned rectangle.
             RectangleF rt = new RectangleF(_P[0].X, _P[0].Y, _P[1].X - _P[0].X, _P[1].Y - _P[0].Y);
             PointF p01 = CenterOfLine(new PointF(rt.Left, rt.Top), new PointF(rt.Right, rt.Top));
             PointF p02 = CenterOfLine(new PointF(rt.Left, rt.Bottom), new PointF(rt.Right, rt.Bottom));
@@ -219,13 +219,13 @@ namespace Mivotix.Dicom.View
                 else if (HitTest(ps, p02))      return 6;
                 else if (HitTest(ps, p03))      return 7;
                 else if (HitTest(ps, p04))      return 8;
-                else if (rt.Contains(ps))        return 10;
+                else if (SpanRect(_P[0], _P[1]).Contains(ps))        return 10;
             }
             else
             {
                 // The drag box reports 9 (ALL) when any corner or midpoint falls inside it; a box
                 // lying entirely inside the rectangle with no handle returns 0.
-                RectangleF sel = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
+                RectangleF sel = SpanRect(ps, pe);
                 if (sel.Contains(new PointF(rt.Left, rt.Top)))         return 9;
                 else if (sel.Contains(new PointF(rt.Right, rt.Top)))    return 9;
                 else if (sel.Contains(new PointF(rt.Left, rt.Bottom)))       return 9;

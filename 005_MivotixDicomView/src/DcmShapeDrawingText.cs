@@ -123,8 +123,7 @@ namespace Mivotix.Dicom.View
 		public override bool MouseMove(MouseEventArgs e)
 		{
 			// Movement is the delta from the last recorded point, and the point is updated on
-			// every move. LINE and ALL shift the points and return before the text rectangle is
-			// moved, so ALL moves only the points.
+			// every move. LINE and ALL shift the points; ALL then moves the text rectangle too.
 			if (e.Button == MouseButtons.Left && _STAT == EVENT_STATUS.COMPLETE)
 			{
 				PointF ptTo = PointToImage(e.X, e.Y);
@@ -138,7 +137,7 @@ namespace Mivotix.Dicom.View
 					_P[0].Y += y;
 					_P[1].X += x;
 					_P[1].Y += y;
-					return true;
+					if (_MODE == SELECT_MODE.LINE) return true;
 				}
 				if (_MODE == SELECT_MODE.TEXT || _MODE == SELECT_MODE.ALL)
 				{
@@ -165,8 +164,7 @@ namespace Mivotix.Dicom.View
 		/// <summary>
 		/// Arguments are in image coordinates and are converted to view coordinates. A drag of
 		/// under 5 view pixels in both axes counts as a click and can only hit TEXT. A larger drag
-		/// selects ALL when any corner of the text box falls inside it. A drag up or left gives a
-		/// negative-size rectangle, which contains nothing.
+		/// selects ALL when any corner of the text box falls inside it.
 		/// </summary>
 		public override int HitTestAll(PointF ps, PointF pe)
 		{
@@ -185,7 +183,7 @@ namespace Mivotix.Dicom.View
 			}
 			else
 			{
-				RectangleF r0 = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
+				RectangleF r0 = SpanRect(ps, pe);
 
 				if (r0.Contains(r1.Left, r1.Top))
 				{

@@ -492,6 +492,15 @@ namespace Mivotix.Dicom.View
 			_P[1] = new PointF(Math.Max(p0.X, p1.X), Math.Max(p0.Y, p1.Y));
 		}
 
+		/// <summary>
+		/// The rectangle two points span, with a positive size whatever their order; a selection
+		/// box dragged up or left is built this way too.
+		/// </summary>
+		protected static RectangleF SpanRect(PointF p0, PointF p1)
+		{
+			return RectangleF.FromLTRB(Math.Min(p0.X, p1.X), Math.Min(p0.Y, p1.Y), Math.Max(p0.X, p1.X), Math.Max(p0.Y, p1.Y));
+		}
+
 		protected PointF RotatePoint(PointF pt, float angle, PointF refPt)
 		{
 			//중심점 기준점으로 하여 점회전

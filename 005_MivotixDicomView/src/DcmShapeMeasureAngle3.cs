@@ -195,6 +195,8 @@ namespace Mivotix.Dicom.View
                         _P[0].X += dx; _P[0].Y += dy;
                         _P[1].X += dx; _P[1].Y += dy;
                         _P[2].X += dx; _P[2].Y += dy;
+                        // The whole shape takes the end of line 2 and the label along.
+                        if (_MODE == SELECT_MODE.ALL) { _P[3].X += dx; _P[3].Y += dy; _TEXT_RECT.X += dx; _TEXT_RECT.Y += dy; }
                         CalcMeasure();
                         return true;
                     }
@@ -325,8 +327,8 @@ namespace Mivotix.Dicom.View
             {
                 // A drag covering any point or any label corner selects the whole shape. r1 is in
                 // image space and r2 is in view space.
-                RectangleF r1 = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
-                RectangleF r2 = new RectangleF(ts.X, ts.Y, te.X - ts.X, te.Y - ts.Y);
+                RectangleF r1 = SpanRect(ps, pe);
+                RectangleF r2 = SpanRect(ts, te);
 
                 if (r1.Contains(_P[0])) { return (int)SELECT_MODE.ALL; }
                 if (r1.Contains(_P[1])) { return (int)SELECT_MODE.ALL; }
@@ -514,7 +516,9 @@ namespace Mivotix.Dicom.View
 
             // The dot product over the product of the lengths gives the cosine. Example:
             // (10,0)·(0,10)=0, so acos gives π/2.
-            double rad = Math.Acos(ab / (a * b));
+            // A cosine rounded past one is held at one; a zero-length line (NaN) counts as 0°.
+            double cos = ab / (a * b);
+            double rad = Math.Acos(double.IsNaN(cos) ? 1 : Math.Max(-1, Math.Min(1, cos)));
 
             // The cast truncates, so 44.9 degrees shows as 44.
             alpha = (int)(rad * 180 / Math.PI);

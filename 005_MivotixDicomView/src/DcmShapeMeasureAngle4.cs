@@ -249,8 +249,8 @@ namespace Mivotix.Dicom.View
             else {
                 // A drag box selects the whole shape if it holds any end point or any corner of
                 // the label.
-                var rect = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
-                var rect_s = new RectangleF(ps_v.X, ps_v.Y, pe_v.X - ps_v.X, pe_v.Y - ps_v.Y);
+                var rect = SpanRect(ps, pe);
+                var rect_s = SpanRect(ps_v, pe_v);
 
                 if (rect.Contains(_P[0])) {return (int)SELECT_MODE.ALL;}
                 if (rect.Contains(_P[1])) {return (int)SELECT_MODE.ALL;}
@@ -431,7 +431,9 @@ namespace Mivotix.Dicom.View
             // to whole degrees. Lines (0,0)-(10,0) and (0,0)-(0,10) give a dot product of 0 and
             // 90°. An angle of 120° gives ans1 = 60, so 60° is shown: the result is always the
             // smaller of the two angles, from 0 to 90.
-            var xxx = Math.Acos(num5 / (num6 * num7));
+            // A cosine rounded past one is held at one; a zero-length line (NaN) counts as 0°.
+            var cos = num5 / (num6 * num7);
+            var xxx = Math.Acos(double.IsNaN(cos) ? 1 : Math.Max(-1, Math.Min(1, cos)));
             ans = (int)((xxx * 180) / Math.PI);
             ans1 = (int)(180 - (xxx * 180) / Math.PI);
             if (ans < ans1)

@@ -164,6 +164,12 @@ namespace Mivotix.Dicom.View
 						_P[i].X = _P[i].X + dx;
 						_P[i].Y = _P[i].Y + dy;
 					}
+					// The whole shape takes its label along.
+					if(_MODE == SELECT_MODE.ALL)
+					{
+						_TEXT_RECT.X = _TEXT_RECT.X + dx;
+						_TEXT_RECT.Y = _TEXT_RECT.Y + dy;
+					}
 					this.CalcMeasure();					
 					return true;
 				}
@@ -177,9 +183,9 @@ namespace Mivotix.Dicom.View
 			}
 			else if(e.Button == MouseButtons.Left && _STAT == EVENT_STATUS.END && _DRAG_DRAW)
 			{
-				// Compares the last point, in image coordinates, with the raw mouse position in
-				// view coordinates, so the spacing threshold depends on zoom and pan.
-				float Distance = (_LastAddPointF.X - e.X)*(_LastAddPointF.X - e.X) + (_LastAddPointF.Y - e.Y)*(_LastAddPointF.Y - e.Y);
+				// Both points are in image coordinates, as in DcmShapeDrawingPolygon.
+				PointF point = PointToImage(e.X, e.Y);
+				float Distance = (_LastAddPointF.X - point.X)*(_LastAddPointF.X - point.X) + (_LastAddPointF.Y - point.Y)*(_LastAddPointF.Y - point.Y);
 				if(Distance >= _DistancePolygon)
 				{
 					_LastAddPointF = PointToImage(e.X, e.Y);
@@ -197,13 +203,11 @@ namespace Mivotix.Dicom.View
 		{
 			if(_DRAG_DRAW && e.Button == MouseButtons.Left && _STAT == EVENT_STATUS.END )
 			{
-				// Unlike the other points, this final one stays in raw view coordinates with no
-				// PointToImage call.
-				_LastAddPointF = new PointF((float)e.X, (float)e.Y);
+				_LastAddPointF = PointToImage(e.X, e.Y);
 				PointF[] temp = new PointF[_P.Length + 1];
 				Array.Copy(_P, temp, _P.Length);
 				_P = temp;
-				_P[_P.Length - 1] = new PointF((float)e.X, (float)e.Y);
+				_P[_P.Length - 1] = PointToImage(e.X, e.Y);
 				_STAT = EVENT_STATUS.COMPLETE;
 				this.CalcMeasure();
 			}
@@ -257,8 +261,8 @@ namespace Mivotix.Dicom.View
 			// Drag
 			else
 			{
-				RectangleF tempRC = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
-				RectangleF _TEXT_RECT_MG = new RectangleF(pTep0.X, pTep0.Y, pTep1.X - pTep0.X, pTep1.Y - pTep0.Y);
+				RectangleF tempRC = SpanRect(ps, pe);
+				RectangleF _TEXT_RECT_MG = SpanRect(pTep0, pTep1);
 
 				for (int i = 0; i < _P.Length; i++)
 				{

@@ -101,25 +101,25 @@ public class DcmShapeMeasureCTR : DcmShapeItem {
 				_P[0].X += dx;
 				_P[1].X += dx;
 				CalcMeasure();
-				return true;
+				if (_MODE != SELECT_MODE.ALL) return true;
 			}
 			if (_MODE == SELECT_MODE.ALL || _MODE == SELECT_MODE.LINE2) {
 				_P[2].X += dx;
 				_P[3].X += dx;
 				CalcMeasure();
-				return true;
+				if (_MODE != SELECT_MODE.ALL) return true;
 			}
 			if (_MODE == SELECT_MODE.ALL || _MODE == SELECT_MODE.LINE3) {
 				_P[4].X += dx;
 				_P[5].X += dx;
 				CalcMeasure();
-				return true;
+				if (_MODE != SELECT_MODE.ALL) return true;
 			}
 			if (_MODE == SELECT_MODE.ALL || _MODE == SELECT_MODE.LINE4) {
 				_P[6].X += dx;
 				_P[7].X += dx;
 				CalcMeasure();
-				return true;
+				if (_MODE != SELECT_MODE.ALL) return true;
 			}
 			if (_MODE == SELECT_MODE.ALL || _MODE == SELECT_MODE.TEXT) {
 				// Only the label moves vertically. The lines take dx alone, so they stay vertical
@@ -166,8 +166,8 @@ public class DcmShapeMeasureCTR : DcmShapeItem {
 			if (trect.Contains(S)) return 6;
 		}
 		else {
-			RectangleF s = new RectangleF(ps.X, ps.Y, pe.X-ps.X, pe.Y-ps.Y);
-			RectangleF t = new RectangleF(S.X, S.Y, E.X-S.X, E.Y-S.Y);
+			RectangleF s = SpanRect(ps, pe);
+			RectangleF t = SpanRect(S, E);
 			if (s.Contains(_P[0])) return 1;
 			if (s.Contains(_P[1])) return 1;
 			if (s.Contains(_P[2])) return 1;

@@ -239,10 +239,8 @@ namespace Mivotix.Dicom.View
 			// Drag
 			else
 			{
-				// The rectangle has a negative width or height when dragged up or left, and
-				// Contains then reports no hit.
-				RectangleF rc = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
-				RectangleF _TEXT_RECT3 = new RectangleF(p0.X, p0.Y, p1.X - p0.X, p1.Y - p0.Y);
+				RectangleF rc = SpanRect(ps, pe);
+				RectangleF _TEXT_RECT3 = SpanRect(p0, p1);
 
 				// A drag selects the whole shape if the rectangle covers either end point or any
 				// corner of the label.

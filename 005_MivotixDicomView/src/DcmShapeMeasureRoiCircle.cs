@@ -346,7 +346,7 @@ namespace Mivotix.Dicom.View
 			} 
 			else 
 			{
-				RectangleF rs = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
+				RectangleF rs = SpanRect(ps, pe);
 				// A rubber band selects the whole shape if it contains any of the eight handle
 				// points.
 				if (rs.Contains(new PointF(rect.Left,  rect.Top)))		return (int)SELECT_MODE.ALL;
@@ -534,6 +534,7 @@ namespace Mivotix.Dicom.View
 			format.Dispose();
 			bkBrush.Dispose();
 			textBrush.Dispose();
+			orBrush.Dispose();
 			gray.Dispose();
 			orange.Dispose();
 		}

@@ -210,11 +210,10 @@ namespace Mivotix.Dicom.View
             else
             {
                 // A larger drag selects the whole shape if any corner of the circle's bounding
-                // square, or of the label, lies inside the dragged rectangle. The rectangle is
-                // built from ps to pe as given, so a drag up or to the left gives a negative width
-                // and RectangleF.Contains then matches nothing.
-                RectangleF r2 = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
-                RectangleF r3 = new RectangleF(tps.X, tps.Y, tpe.X - tps.X, tpe.Y - tps.Y);
+                // square, or of the label, lies inside the dragged rectangle, in whichever
+                // direction it was dragged.
+                RectangleF r2 = SpanRect(ps, pe);
+                RectangleF r3 = SpanRect(tps, tpe);
 
                 if (r2.Contains(new PointF(r1.Left, r1.Top)))
                 {

@@ -181,9 +181,10 @@ public class DcmShapeMeasureRoiPolygon : DcmShapeItem {
         }
         else if (e.Button == MouseButtons.Left && this._STAT == EVENT_STATUS.END && this._DRAG_DRAW)
         {
-            // Squared distance, avoiding a square root; e.g. a move of 20 by 30 gives 1300, which
-            // is at least 1024, so a vertex is added.
-            float distance = (_LastAddPointF.X-e.X)*(_LastAddPointF.X - e.X) + (_LastAddPointF.Y - e.Y) * (_LastAddPointF.Y - e.Y);
+            // Squared distance in image coordinates, as in DcmShapeDrawingPolygon, avoiding a square
+            // root; e.g. a move of 20 by 30 gives 1300, which is at least 1024, so a vertex is added.
+            PointF point = PointToImage(e.X, e.Y);
+            float distance = (_LastAddPointF.X-point.X)*(_LastAddPointF.X - point.X) + (_LastAddPointF.Y - point.Y) * (_LastAddPointF.Y - point.Y);
             if (distance >= _DistancePolygon)
             {
                 _LastAddPointF = PointToImage(e.X, e.Y);
@@ -202,11 +203,11 @@ public class DcmShapeMeasureRoiPolygon : DcmShapeItem {
     {
         if (_DRAG_DRAW && e.Button == MouseButtons.Left && this._STAT == EVENT_STATUS.END)
         {
-            _LastAddPointF = new PointF(e.X, e.Y);
+            _LastAddPointF = PointToImage(e.X, e.Y);
             PointF[] P = new PointF[this._P.Length + 1];
             System.Array.Copy(this._P, P, this._P.Length);
             this._P = P;
-            this._P[this._P.Length - 1] = new PointF(e.X, e.Y);
+            this._P[this._P.Length - 1] = PointToImage(e.X, e.Y);
             this._STAT = EVENT_STATUS.COMPLETE;
             CalcMeasure();
         }
@@ -269,10 +270,8 @@ public class DcmShapeMeasureRoiPolygon : DcmShapeItem {
         }
         else
         {
-            // Built from start to end as given, so the rectangle has a positive size only when the
-            // drag runs right and down.
-            RectangleF rc = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
-            RectangleF rt = new RectangleF(cur.X, cur.Y, pnt.X - cur.X, pnt.Y - cur.Y);
+            RectangleF rc = SpanRect(ps, pe);
+            RectangleF rt = SpanRect(cur, pnt);
 
             // A drag selects the whole shape if it encloses any vertex or any corner of the label.
             for (int i = 0; i < this._P.Length; i++)

@@ -338,7 +338,7 @@ namespace Mivotix.Dicom.View
 				}
 				// The interior test comes after all handles, so a click on a handle resizes rather
 				// than moves.
-				if(rect.Contains(ps))
+				if(SpanRect(_P[0], _P[1]).Contains(ps))
 				{
 					return (int)SELECT_MODE.CIRCLE;
 				}
@@ -350,8 +350,8 @@ namespace Mivotix.Dicom.View
 			else
 			{
 				// For a band selection, the whole shape is selected if the band contains any of
-				// the eight handle points. This test assumes pe lies right of and below ps.
-				RectangleF rect2 = new RectangleF(ps.X,ps.Y,pe.X-ps.X,pe.Y-ps.Y);
+				// the eight handle points, in whichever direction the band was dragged.
+				RectangleF rect2 = SpanRect(ps, pe);
 
 				if(rect2.Contains(new PointF(rect.Left,rect.Top)))
 				{
@@ -440,7 +440,7 @@ namespace Mivotix.Dicom.View
 			
 			if(_STAT == EVENT_STATUS.COMPLETE)
 			{
-				rect = new RectangleF(topLeft.X, topLeft.Y, bottomRight.X- topLeft.X, bottomRight.Y- topLeft.Y);
+				rect = SpanRect(topLeft, bottomRight);
 				bp.DashStyle = DashStyle.Solid;
 
 				// High-quality smoothing is applied only to the outline and then restored. The
@@ -543,7 +543,7 @@ namespace Mivotix.Dicom.View
 			}
 			else if (_STAT == EVENT_STATUS.END && _P[1].X != -1 && _P[1].Y != -1)
 			{
-				rect = new RectangleF(topLeft.X, topLeft.Y, bottomRight.X- topLeft.X, bottomRight.Y- topLeft.Y);
+				rect = SpanRect(topLeft, bottomRight);
 				p.DashStyle = DashStyle.Dot;
 				p.Color = Color.White;
 				g.DrawRectangle(p,rect.X,rect.Y,rect.Width,rect.Height);
@@ -565,7 +565,7 @@ namespace Mivotix.Dicom.View
 		/// </summary>
 		public void CalcMeasure()
 		{			
-			RectangleF rect = new RectangleF(_P[0].X, _P[0].Y, _P[1].X-_P[0].X, _P[1].Y-_P[0].Y);
+			RectangleF rect = SpanRect(_P[0], _P[1]);
 
 			DcmDataImage di = dcmViewImage.GetImageData();
 			// The float corners are truncated to whole pixels. For example, a left edge of 10.7

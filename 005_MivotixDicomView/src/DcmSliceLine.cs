@@ -134,7 +134,7 @@ namespace Mivotix.Dicom.View
             this.src = src;
             this.dst = dst;
 
-            bool bRes = true;
+            bool bRes = false;
 
             if (src == null || dst == null)
             {
@@ -197,10 +197,14 @@ namespace Mivotix.Dicom.View
 
                 setImgDimensions();
             }
+            else
+            {
+                bRes = false;
+            }
 
 
-            // The box and the axis points are computed only when the normal check passes. If it
-            // fails, the previous box and axis values stay in place.
+            // The box and the axis points are computed only when both images have their geometry
+            // and the normal check passes. Otherwise the previous box and axis values stay.
             if (bRes)
             {
                 calculateBoundingBox();

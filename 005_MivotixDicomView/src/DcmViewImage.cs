@@ -240,8 +240,8 @@ namespace Mivotix.Dicom.View
 		public void ChangeZoom(int y)
 		{
 			// One wheel unit changes zoom by 0.001, so a standard 120-unit notch changes it by
-			// 0.12; nothing stops the result reaching zero or below.
-			Zoom -= y * 0.001f;
+			// 0.12; a step that would reach zero or below is not taken.
+			if (Zoom - y * 0.001f > 0) Zoom -= y * 0.001f;
 		}
 		//-------------------------------------
 		/// <summary>写真の表示時の座標位置を変更する</summary>

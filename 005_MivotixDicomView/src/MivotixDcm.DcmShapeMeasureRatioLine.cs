@@ -262,7 +262,7 @@ namespace Mivotix.Dicom.View
                 // The end points are compared in image coordinates, while the label's corners are
                 // compared in view coordinates because the label's size comes from MeasureString
                 // in screen units.
-                RectangleF rect = new RectangleF(ps.X, ps.Y, pe.X - ps.X, pe.Y - ps.Y);
+                RectangleF rect = SpanRect(ps, pe);
                 RectangleF view = new RectangleF(LT.X, LT.Y, RB.X - LT.X, RB.Y - LT.Y);
 
                 if (rect.Contains(_P[0]) == true) return (int)SELECT_MODE.ALL;
