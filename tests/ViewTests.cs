@@ -423,6 +423,19 @@ public class ViewTests
 			string rect = place(new DcmShapeMeasureRoiRect(control, view, null), new float[] { 41, 31, 40, 30 }, 1);	// placed from bottom right
 			Assert.StartsWith("Ave:" + (1000 + 40 * 30 + 30 * 5 + 100 - 1024) + ".00", rect);
 			Assert.Contains("SD:0.00", rect);
+			// the bottom-right handle dragged past the top-left corner: the outline is drawn and a
+			// click inside hits
+			DcmShapeItem roi = new DcmShapeMeasureRoiRect(control, view, null);
+			place(roi, new float[] { 30, 30, 40, 40 }, 1);
+			roi.Select(new PointF(40, 40), new PointF(40, 40));
+			roi.MouseDown(Click(40, 40));
+			roi.MouseMove(new MouseEventArgs(MouseButtons.Left, 0, 20, 20, 0));
+			roi.UnSelect();
+			view.dcmShapeItems.items.Clear();
+			view.dcmShapeItems.Add(roi);
+			Bitmap drawn = Render(view);
+			Assert.Contains(Enumerable.Range(21, 8), i => drawn.GetPixel(i, 20).R > 200 && drawn.GetPixel(i, 20).B < 50);
+			Assert.True(roi.Select(new PointF(25, 25), new PointF(25, 25)));
 			view.FramesIndex = 0;
 			Assert.StartsWith("Ave:1976.00", place(new DcmShapeMeasureRoiCircle(control, view, null), new float[] { 20, 20, 22, 20 }, 1));
 			Assert.StartsWith("Ave:1976.00", place(new DcmShapeMeasureRoiPoint(control, view, null), new float[] { 20, 20 }, 1));

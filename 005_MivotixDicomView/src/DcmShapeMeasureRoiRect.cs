@@ -565,7 +565,7 @@ namespace Mivotix.Dicom.View
 		/// </summary>
 		public void CalcMeasure()
 		{			
-			RectangleF rect = SpanRect(_P[0], _P[1]);
+			RectangleF rect = new RectangleF(_P[0].X, _P[0].Y, _P[1].X-_P[0].X, _P[1].Y-_P[0].Y);
 
 			DcmDataImage di = dcmViewImage.GetImageData();
 			// The float corners are truncated to whole pixels. For example, a left edge of 10.7
