@@ -29,7 +29,7 @@ public class FetchJob
 	/// status was set.
 	/// </summary>
 	public const int STS_MOVE = 2;			// move
-	public const int STS_DONE = 3;			// caompleted
+	public const int STS_DONE = 3;			// completed
 
 
 	// Table name
