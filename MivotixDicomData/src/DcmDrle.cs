@@ -39,7 +39,7 @@ namespace Mivotix.Dicom.Data
                 int nSamples = nRawLen / 3;
                 byte* lpRed = pRaw;
                 byte* lpGreen = pRaw + nSamples;
-                byte* lpBlue = (byte*)((short*)pRaw + nSamples);
+                byte* lpBlue = pRaw + 2 * nSamples;
 
                 byte[] buf = new byte[nRawLen];
 

@@ -130,10 +130,10 @@ namespace Mivotix.Dicom.Data
         public byte[] DecompressJpg(Dataset ds, byte[] jpeg)
         {
             string PhotometricInterpretation = ds.GetString(HexTags.PhotometricInterpretation, "");
-            int NumberOfFrames = ds.GetInt(0x00280008u, 1);
+            int NumberOfFrames = ds.GetInt(Tags.NumberOfFrames, 1);
 
             int SamplesPerPixel = ds.GetInt(HexTags.SamplesPerPixel, 1);
-            int PlanarConfiguration = ds.GetInt(0x00280006u, 0);
+            int PlanarConfiguration = ds.GetInt((uint)DcmTag.PlanarConfiguration, 0);
             int i_Rows = ds.GetInt(HexTags.Rows, 0);
             int i_Columns = ds.GetInt(HexTags.Columns, 0);
 
@@ -171,9 +171,9 @@ namespace Mivotix.Dicom.Data
         public byte[] DecompressRle(Dataset ds, byte[] rle)
         {
             string PhotometricInterpretation = ds.GetString(HexTags.PhotometricInterpretation, "");
-            int NumberOfFrames = ds.GetInt(0x00280008u, 1);
+            int NumberOfFrames = ds.GetInt(Tags.NumberOfFrames, 1);
             int SamplesPerPixel = ds.GetInt(HexTags.SamplesPerPixel, 1);
-            int PlanarConfiguration = ds.GetInt(0x00280006u, 0);
+            int PlanarConfiguration = ds.GetInt((uint)DcmTag.PlanarConfiguration, 0);
             int i_Rows = ds.GetInt(HexTags.Rows, 0);
             int i_Columns = ds.GetInt(HexTags.Columns, 0);
 
@@ -228,7 +228,7 @@ namespace Mivotix.Dicom.Data
 
                     bf.FileSeekPos();
                     int length = bf.length();
-                    byte[] data = bf.GetData(); ;
+                    byte[] data = bf.GetData();
                     if (data != null && length != 0) r.Add(data);
                 }
             }

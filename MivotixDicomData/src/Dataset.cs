@@ -258,7 +258,7 @@ namespace Mivotix.Dicom.Data
                     DcmElement e;
                     if (len == UndefinedLength)
                     {
-                        if (tag == 0x7FE00010 && vr != SQ)
+                        if (tag == Tags.PixelData && vr != SQ)
                         {
                             FragmentElement fe = new FragmentElement(tag, vr);
                             p = ParseFragments(fe, vp, end);
