@@ -258,46 +258,44 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool HasDllMainReason()
 	{
-		return (byte)((__native_dllmain_reason != uint.MaxValue) ? 1 : 0) != 0;
+		return __native_dllmain_reason != uint.MaxValue;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsProcessAttach()
 	{
-		return __native_dllmain_reason == 1 != false;
+		return __native_dllmain_reason == 1;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsProcessDetach()
 	{
-		return __native_dllmain_reason == 0 != false;
+		return __native_dllmain_reason == 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool HasVcclritReason()
 	{
-		return (byte)((__native_vcclrit_reason != uint.MaxValue) ? 1 : 0) != 0;
+		return __native_vcclrit_reason != uint.MaxValue;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CanRunManagedInitialization()
 	{
-		byte b = (byte)((__native_dllmain_reason != uint.MaxValue) ? 1 : 0);
 		bool result;
-		if (b == 0)
+		if (__native_dllmain_reason == uint.MaxValue)
 		{
 			result = true;
 		}
 		else
 		{
-			byte b2 = (byte)((__native_vcclrit_reason != uint.MaxValue) ? 1 : 0);
-			if (b2 != 0)
+			if (__native_vcclrit_reason != uint.MaxValue)
 			{
 				result = true;
 			}
 			else
 			{
-				result = ((byte)((__native_dllmain_reason != 1 == false) ? 1 : 0) == 0 && (byte)((__native_dllmain_reason != 0 == false) ? 1 : 0) == 0);
+				result = __native_dllmain_reason != 1 && __native_dllmain_reason != 0;
 			}
 		}
 		return result;
@@ -312,13 +310,13 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsInitialization()
 	{
-		return (byte)(((bn() && !ai) || (bo() && !ak && (int)__native_startup_state == 0)) ? 1 : 0) != 0;
+		return (bn() && !ai) || (bo() && !ak && (int)__native_startup_state == 0);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool GetStartupFlag()
 	{
-		return aj;
+		return startupFlag;
 	}
 
 	internal static void ResetInitialized()
@@ -358,14 +356,14 @@ internal partial class Module1
 
 	internal unsafe static void InitializeDefaultDomain(LanguageSupport* support)
 	{
-		SetMessage((e*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		SetMessage((MessageHolder*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		br();
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static void InitializeUnloadRegistration(LanguageSupport* support)
 	{
-		SetMessage((e*)support, "The C++ module failed to load during registration for the unload events.\n");
+		SetMessage((MessageHolder*)support, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterUnloadHandler(new EventHandler(OnDomainUnload));
 	}
 
@@ -394,9 +392,9 @@ internal partial class Module1
 	{
 		if (initialized != 0 && Interlocked.Exchange(ref unloadStarted, 1) == 0)
 		{
-			bool flag = Interlocked.Decrement(ref al) == 0;
+			bool lastDomain = Interlocked.Decrement(ref domainCount) == 0;
 			_app_exit_callback();
-			if (flag)
+			if (lastDomain)
 			{
 				cj();
 			}
@@ -409,9 +407,9 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref al) == 0;
+			bool lastDomain = Interlocked.Decrement(ref domainCount) == 0;
 			RunAppExitCallbacks();
-			if (flag)
+			if (lastDomain)
 			{
 				cj();
 			}
@@ -430,53 +428,53 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal unsafe static void Initialize(LanguageSupport* support)
 	{
-		bool flag = false;
+		bool domainCounted = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			SetMessage((e*)support, "The C++ module failed to load.\n");
+			SetMessage((MessageHolder*)support, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref al);
-				flag = true;
+				Interlocked.Increment(ref domainCount);
+				domainCounted = true;
 			}
 			cg(support);
 		}
 		catch (Exception ex)
 		{
-			if (flag)
+			if (domainCounted)
 			{
 				CleanupAfterFailure(support, ex);
 			}
-			ReportLoadFailure(GetMessage((e*)support), ex);
+			ReportLoadFailure(GetMessage((MessageHolder*)support), ex);
 		}
 		catch
 		{
-			if (flag)
+			if (domainCounted)
 			{
 				CleanupAfterFailure(support, null);
 			}
-			ReportLoadFailure(GetMessage((e*)support), null);
+			ReportLoadFailure(GetMessage((MessageHolder*)support), null);
 		}
 	}
 
 	internal unsafe static LanguageSupport* CreateLanguageSupport(LanguageSupport* support)
 	{
-		AllocateHandle((e*)support);
+		AllocateHandle((MessageHolder*)support);
 		return support;
 	}
 
 	internal unsafe static void DestroyLanguageSupport(LanguageSupport* support)
 	{
-		FreeHandle((e*)support);
+		FreeHandle((MessageHolder*)support);
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static e* AllocateHandle(e* holder)
+	internal unsafe static MessageHolder* AllocateHandle(MessageHolder* holder)
 	{
 		IntPtr h = (IntPtr)GCHandle.Alloc(null);
 		*(int*)holder = (int)(void*)h;
@@ -484,26 +482,26 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void FreeHandle(e* holder)
+	internal unsafe static void FreeHandle(MessageHolder* holder)
 	{
-		IntPtr value = new IntPtr((void*)(*(int*)((void*)holder)));
+		IntPtr value = new IntPtr((void*)(*(int*)holder));
 		GCHandle gchandle = (GCHandle)value;
 		gchandle.Free();
 		*(int*)holder = 0;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static e* SetMessage(e* holder, string message)
+	internal unsafe static MessageHolder* SetMessage(MessageHolder* holder, string message)
 	{
-		IntPtr value = new IntPtr((void*)(*(int*)((void*)holder)));
+		IntPtr value = new IntPtr((void*)(*(int*)holder));
 		GCHandle gchandle = (GCHandle)value;
 		gchandle.Target = message;
 		return holder;
 	}
 
-	internal unsafe static string GetMessage(e* holder)
+	internal unsafe static string GetMessage(MessageHolder* holder)
 	{
-		IntPtr value = new IntPtr((void*)(*(int*)((void*)holder)));
+		IntPtr value = new IntPtr((void*)(*(int*)holder));
 		GCHandle gchandle = (GCHandle)value;
 		return (string)gchandle.Target;
 	}
@@ -523,14 +521,14 @@ internal partial class Module1
 	internal unsafe static void SetLock(object value)
 	{
 		lockHandle = null;
-		cv(value);
+		SetLockObject(value);
 	}
 
 	[DebuggerStepThrough]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsLockCreated()
 	{
-		return (byte)((cw() != null) ? 1 : 0) != 0;
+		return GetLockObject() != null;
 	}
 
 	[DebuggerStepThrough]
@@ -540,7 +538,7 @@ internal partial class Module1
 		{
 			object value = new object();
 			lockHandle = null;
-			cv(value);
+			SetLockObject(value);
 			lockCount = 0;
 		}
 		lockCount++;
@@ -552,20 +550,20 @@ internal partial class Module1
 		lockCount--;
 		if (lockCount == 0)
 		{
-			cx();
+			DestroyLockObject();
 		}
 	}
 
 	[DebuggerStepThrough]
 	internal static void EnterLock()
 	{
-		Monitor.Enter(cw());
+		Monitor.Enter(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
 	internal static void ExitLock()
 	{
-		Monitor.Exit(cw());
+		Monitor.Exit(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
@@ -575,7 +573,7 @@ internal partial class Module1
 		bool result = false;
 		if (IsLockCreated())
 		{
-			Monitor.Enter(cw());
+			Monitor.Enter(GetLockObject());
 			result = true;
 		}
 		return result;
@@ -588,7 +586,7 @@ internal partial class Module1
 		bool result = false;
 		if (IsLockCreated())
 		{
-			Monitor.Exit(cw());
+			Monitor.Exit(GetLockObject());
 			result = true;
 		}
 		return result;
@@ -608,21 +606,20 @@ internal partial class Module1
 		lockCount--;
 		if (lockCount == 0)
 		{
-			cx();
+			DestroyLockObject();
 		}
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
-		bool flag = true;
 		int result = 0;
-		if (AcquireLock() == flag)
+		if (AcquireLock())
 		{
 			IntPtr value = Marshal.AllocHGlobal(128);
-			Module1.az = (delegate*<void>*)_encode_pointer(value.ToPointer());
-			ba = Module1.az;
-			ay = 32u;
+			__onexitbegin_m = (delegate*<void>*)_encode_pointer(value.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32u;
 			result = 1;
 		}
 		return result;
@@ -631,8 +628,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool flag = true;
-		if (AcquireLock() == flag)
+		if (AcquireLock())
 		{
 			IntPtr value = Marshal.AllocHGlobal(128);
 			__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(value.ToPointer());
