@@ -130,7 +130,7 @@ namespace Mivotix
 			tmpS.AddRange(Screen.AllScreens);
 			tmpS.Sort(new MonitorComp());
 
-			//âEÇ©ÇÁçÏÇÈ
+			//右から作る
 			int prev = -1;
 			for (int i=0; i<tmpS.Count; i++)
 			{
@@ -221,7 +221,7 @@ namespace Mivotix
 			return cnt;
 		}
 		//-------------------------------------
-		/// ç≈è¨
+		/// 最小
 		//-------------------------------------
 		private int GetSmallSizeScreen()
 		{
@@ -242,7 +242,7 @@ namespace Mivotix
 			return pos+1;
 		}
 		//-------------------------------------
-		/// ç≈ëÂ
+		/// 最大
 		//-------------------------------------
 		private int GetLargeSizeScreen()
 		{
@@ -278,10 +278,10 @@ namespace Mivotix
 			}
 
 			// This counts distinct screen areas; 1 means every screen has the same area.
-			int same = GetDifferentSizeScreen();
+			int sizeCount = GetDifferentSizeScreen();
 
 			//éùÇƒÇÈÇ‡ÇÃÇ™âœÇÁÇ»ÇÊÇ§ÇæÇÕ
-			if (same == 1)
+			if (sizeCount == 1)
 			{
 				screenProjector			= 1;
 				screenReport			= 1;
@@ -291,9 +291,9 @@ namespace Mivotix
 				// screens 2..N only when there are three or more.
 				if (screen.Length > 2)
 				{
-					screenFinderExtendUse	= true;			//AÉNÉâÉXà»è„óLå¯
-					screenFinderExtendFm	= 2;				//ëÊìÒ
-					screenFinderExtendTo	= screen.Length;		//éüèëÇ´Ç‹Ç≈
+					screenFinderExtendUse	= true;			//Aクラス以上有効
+					screenFinderExtendFm	= 2;				//第二
+					screenFinderExtendTo	= screen.Length;		//次書きまで
 				}
 				else
 				{
@@ -316,8 +316,8 @@ namespace Mivotix
 				if (cnt > 1)
 				{
 					screenFinderExtendUse	= true;
-					screenFinderExtendFm	= lrg+1;				//ëÊìÒ
-					screenFinderExtendTo	= lrg + (cnt-1);		//éüèëÇ´Ç‹Ç≈
+					screenFinderExtendFm	= lrg+1;				//第二
+					screenFinderExtendTo	= lrg + (cnt-1);		//次書きまで
 				}
 				else
 				{
@@ -355,7 +355,7 @@ namespace Mivotix
 			stm.Dispose(); stm = null;
 		}
 		//-------------------------------------
-		/// èáî‘ Monitor
+		/// 順番 Monitor
 		//-------------------------------------
 		public class MonitorComp:IComparer
 		{

@@ -35,7 +35,7 @@ namespace Mivotix
 			return "../etc/CfgQRSCU.xml";
 		}
 		///------------------------------------
-		/// xml è„èëÇ´Ç∑ÇÈ
+		/// xml 上書きする
 		///------------------------------------
 		public void Load()
 		{
@@ -143,7 +143,7 @@ namespace Mivotix
 			items = (QRSCUInfo[])serverInfo.ToArray(typeof(QRSCUInfo));
 		}
 		///------------------------------------
-		/// xml è„èëÇ´Ç∑ÇÈÅB
+		/// xml 上書きする。
 		///------------------------------------
 		public void Save()
 		{
@@ -230,7 +230,7 @@ namespace Mivotix
 		}
 		//----------------------------------------------------------
 		/// <summary>
-		/// PACSÉâÉxÉã
+		/// PACSラベル
 		/// </summary>
 		//----------------------------------------------------------
 		public override string ToString()
@@ -239,15 +239,14 @@ namespace Mivotix
 		}
 		//----------------------------------------------------------
 		/// <summary>
-		/// PACSÉNÉçÅ[Éì
+		/// PACSクローン
 		/// </summary>
 		//----------------------------------------------------------
 		public object Clone() 
 		{
 			// MemberwiseClone is shallow: the clone shares the FetchSchdule and PastSchdule arrays
 			// with the original.
-			QRSCUInfo ret=(QRSCUInfo)MemberwiseClone();
-			return ret;
+			return MemberwiseClone();
 		}
 		/// <summary>
 		/// Only entries whose Protocol is exactly "LOCAL" are left out by Save; every other value

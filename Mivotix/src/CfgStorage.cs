@@ -329,8 +329,7 @@ namespace Mivotix
         /// </summary>
         public object Clone()
         {
-            object returnValue = (StorageInfo)this.MemberwiseClone();
-            return returnValue;
+            return this.MemberwiseClone();
         }
 
         #endregion

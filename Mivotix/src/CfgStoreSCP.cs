@@ -132,8 +132,7 @@ public class CfgStoreSCPItem: System.ICloneable {
 	public object Clone()
 	{
 		// MemberwiseClone is enough here because every field is a string or an int.
-		CfgStoreSCPItem r = (CfgStoreSCPItem)this.MemberwiseClone();
-		return r;
+		return this.MemberwiseClone();
 	}
 
 }

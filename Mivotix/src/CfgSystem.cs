@@ -372,7 +372,7 @@ namespace Mivotix
 			// fills them.
 			for (int i = 0; i < ModalityItems.Length; i ++)
 			{
-				ModalityInfo item = (ModalityInfo)ModalityItems[i];
+				ModalityInfo item = ModalityItems[i];
 				elem = doc.CreateElement("item");
 				elem.SetAttribute("Modality",    item.Modality);
 				elem.SetAttribute("backColor",   ToRGB(item.backColor));
@@ -383,7 +383,7 @@ namespace Mivotix
 			XmlElement nodeRepStatus = doc.CreateElement("RepStatus");
 			for (int i = 0; i < RepStatusItems.Length; i ++)
 			{
-				RepStatus item = (RepStatus)RepStatusItems[i];
+				RepStatus item = RepStatusItems[i];
 				elem = doc.CreateElement("item");
 				elem.SetAttribute("status",      item.status.ToString());
 				elem.SetAttribute("name",        item.text);
@@ -395,7 +395,7 @@ namespace Mivotix
 			XmlElement nodeRepPriority = doc.CreateElement("RepPriority");
 			for (int i = 0; i < RepPriorityItems.Length; i ++)
 			{
-				RepPriority item = (RepPriority)RepPriorityItems[i];
+				RepPriority item = RepPriorityItems[i];
 				elem = doc.CreateElement("item");
 				elem.SetAttribute("priority",    item.priority.ToString());
 				elem.SetAttribute("name",        item.text);
@@ -407,7 +407,7 @@ namespace Mivotix
 			XmlElement nodeAnnotation = doc.CreateElement("Annotation");
 			for (int i = 0; i < AnnotationItems.Length; i ++)
 			{
-				AnnotationItem item = (AnnotationItem)AnnotationItems[i];
+				AnnotationItem item = AnnotationItems[i];
 				elem = doc.CreateElement("item");
 				elem.SetAttribute("type",        item.type);
 				// Eight upper-case hex digits, zero-padded, matching what GetHex reads back.
@@ -582,8 +582,7 @@ namespace Mivotix
 		{
 			// The copy is shallow, but the fields are strings and Color values, so changing the
 			// copy's fields leaves the original as it was.
-			ModalityInfo item = (ModalityInfo)MemberwiseClone();
-			return item;
+			return MemberwiseClone();
 		}
 	}
 	public class RepStatus : ICloneable
@@ -605,8 +604,7 @@ namespace Mivotix
 		}
 		public object Clone()
 		{
-			RepStatus item = (RepStatus)MemberwiseClone();
-			return item;
+			return MemberwiseClone();
 		}
 	}
 	public class RepPriority : ICloneable
@@ -628,8 +626,7 @@ namespace Mivotix
 		}
 		public object Clone()
 		{
-			RepPriority item = (RepPriority)MemberwiseClone();
-			return item;
+			return MemberwiseClone();
 		}
 	}
 	/// <summary>
@@ -653,8 +650,7 @@ namespace Mivotix
 		}
 		public object Clone()
 		{
-			AnnotationItem item = (AnnotationItem)MemberwiseClone();
-			return item;
+			return MemberwiseClone();
 		}
 	}
 	public class KeyAssignItem

@@ -62,7 +62,7 @@ namespace Mivotix
 			{
 				string ProcessName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
 
-				//³»PCÀÇ DebugÅëÇØ¼­´Â RemotingÀ» »ç¿ëÇÏÁö ¾ÊÀ½.
+				//내PC의 Debug통해서는 Remoting을 사용하지 않음.
 				if (ProcessName.Equals("ExClient"))
 				{
 					ServerName = "localhost";
@@ -72,7 +72,7 @@ namespace Mivotix
 
 			cfgSystem = new CfgSystem(this);
 			
-			// SqlConnect, CfgGeneral.xml ÀÌ ·ÎµåµÇ¾ú´Ù.
+			// SqlConnect, CfgGeneral.xml 이 로드되었다.
 			SqlConnect = cfgSystem.SqlConnect;
 
 			mivotixCursor = new MivotixCursor();

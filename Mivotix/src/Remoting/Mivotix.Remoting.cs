@@ -381,8 +381,7 @@ namespace Mivotix.Remoting
         {
             try
             {
-                byte[] rtn = _remoteObject.LoadStorage(path, compress);
-                return rtn;
+                return _remoteObject.LoadStorage(path, compress);
             }
             catch
             {

@@ -153,8 +153,7 @@ namespace Mivotix.Remoting
 
                 sqlstr = sb.GetUpdateSQL();
                 SqlCommandEx cmd = new SqlCommandEx(sqlstr, _conn);
-                int res = cmd.ExecuteNonQuery();
-                return res;
+                return cmd.ExecuteNonQuery();
             }
             catch
             {

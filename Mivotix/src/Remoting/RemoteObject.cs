@@ -15,7 +15,7 @@ using System.Diagnostics;
 namespace Mivotix.Remoting
 {
 	/// <summary>
-	/// Summary description for RemoteObjekt.
+	/// Summary description for RemoteObject.
 	/// </summary>
 	public class RemoteObject : MarshalByRefObject
 	{
@@ -293,7 +293,7 @@ namespace Mivotix.Remoting
 				for(int i=0; i<frameNo; i++)
 				{
 					Hashtable frame = new Hashtable();
-					frame["pos"] = (long)pos + (long)(i * onelen);
+					frame["pos"] = (long)pos + i * onelen;
 					frame["len"] = onelen;
 					al.Add(frame);
 				}
@@ -305,8 +305,7 @@ namespace Mivotix.Remoting
 			bs.Close();
 			bs.Dispose();
 			bs = null;
-			Hashtable[] mfi = (Hashtable[])al.ToArray(typeof(Hashtable));
-			return mfi;
+			return (Hashtable[])al.ToArray(typeof(Hashtable));
 		}
 
 		//-----------------------------------------------------------------------------------------------
@@ -353,8 +352,8 @@ namespace Mivotix.Remoting
 					if(compress.Equals("RAW"))
 					{
 						string szTmpFile = Path.GetTempFileName();
-						Mivotix.Dicom.Data.DcmDecoder cdmdec = new DcmDecoder();
-						cdmdec._dcmdrle(true, path, szTmpFile);
+						Mivotix.Dicom.Data.DcmDecoder dcmdec = new DcmDecoder();
+						dcmdec._dcmdrle(true, path, szTmpFile);
 						byte[] data = File.ReadAllBytes(szTmpFile);
 						try{File.Delete(szTmpFile);}catch{}
 						return data;
@@ -366,14 +365,14 @@ namespace Mivotix.Remoting
 					if(compress.Equals("JPG"))
 					{
 						string szTmpFile = Path.GetTempFileName();
-						Mivotix.Dicom.Data.DcmDecoder cdmdec = new DcmDecoder();
-						if(cdmdec._dcmdrle(true, path, szTmpFile)!=0)
+						Mivotix.Dicom.Data.DcmDecoder dcmdec = new DcmDecoder();
+						if(dcmdec._dcmdrle(true, path, szTmpFile)!=0)
 						{
 							try{File.Delete(szTmpFile);}catch{}
 							return null;
 						}
-						Mivotix.Dicom.Data.DcmEncoder cmdenc = new DcmEncoder();
-						if(cmdenc.cjpeg(true, szTmpFile, szTmpFile, 0, 0, 0)!=0)
+						Mivotix.Dicom.Data.DcmEncoder dcmenc = new DcmEncoder();
+						if(dcmenc.cjpeg(true, szTmpFile, szTmpFile, 0, 0, 0)!=0)
 						{
 							try{File.Delete(szTmpFile);}catch{}
 							return null;
@@ -445,8 +444,7 @@ namespace Mivotix.Remoting
 			{
 				if(File.Exists(path))
 				{
-					byte[] data = File.ReadAllBytes(path);
-					return data;
+					return File.ReadAllBytes(path);
 				}
 				return null;
 			}
@@ -630,19 +628,19 @@ namespace Mivotix.Remoting
 
 			string sql = "";
 
-			FindSCU echo = new FindSCU(SCPTYPE);
-			echo.Host = CalledHost;
-			echo.Port = CalledPort;
-			echo.CalledAET = CalledAET;
-			echo.CallingAET = CallingAET;
-			echo.MaxPduLength = MaxPduLength;
-			if(!echo.Open())
+			FindSCU find_scu = new FindSCU(SCPTYPE);
+			find_scu.Host = CalledHost;
+			find_scu.Port = CalledPort;
+			find_scu.CalledAET = CalledAET;
+			find_scu.CallingAET = CallingAET;
+			find_scu.MaxPduLength = MaxPduLength;
+			if(!find_scu.Open())
 			{
 				conn.Close();
 				return null;
 			}
 
-			Mivotix.Dicom.Data.Dataset[] dss = echo.FindStudy(PatientID, PatientName, AccessionNumber, fmDateTime, toDateTime);
+			Mivotix.Dicom.Data.Dataset[] dss = find_scu.FindStudy(PatientID, PatientName, AccessionNumber, fmDateTime, toDateTime);
 
 			Hashtable[] rets = null;
 			if(dss != null)
@@ -679,7 +677,7 @@ namespace Mivotix.Remoting
 					}
 				}
 			}
-			echo.Close(true);
+			find_scu.Close(true);
 
 			conn.Close();
 			return rets;
@@ -701,19 +699,19 @@ namespace Mivotix.Remoting
 			string StudyInstanceUID
 		)
 		{
-			FindSCU echo = new FindSCU(SCPTYPE);
-			echo.Host = CalledHost;
-			echo.Port = CalledPort;
-			echo.CalledAET = CalledAET;
-			echo.CallingAET = CallingAET;
-			echo.MaxPduLength = MaxPduLength;
-			if(!echo.Open())
+			FindSCU find_scu = new FindSCU(SCPTYPE);
+			find_scu.Host = CalledHost;
+			find_scu.Port = CalledPort;
+			find_scu.CalledAET = CalledAET;
+			find_scu.CallingAET = CallingAET;
+			find_scu.MaxPduLength = MaxPduLength;
+			if(!find_scu.Open())
 			{
 				return null;
 			}
 
-			Mivotix.Dicom.Data.Dataset[] dss = echo.FindSeries(StudyInstanceUID);
-			echo.Close(true);
+			Mivotix.Dicom.Data.Dataset[] dss = find_scu.FindSeries(StudyInstanceUID);
+			find_scu.Close(true);
 
 			if(dss==null) return null;
 

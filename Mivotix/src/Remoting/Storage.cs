@@ -28,8 +28,7 @@ namespace Mivotix.Remoting
 		/// </summary>
 		private string MakeRandamFileName(Dataset ds) {
 			int hash = ds.GetHashCode();
-			string ret = DateTime.Now.ToString("yyyyMMddHHmmss_")+hash.ToString()+".dcm";
-			return ret;
+			return DateTime.Now.ToString("yyyyMMddHHmmss_")+hash.ToString()+".dcm";
 		}
 		/// <summary>
 		/// Builds a yyyy\MM\dd\ folder path from StudyDate. Today's date is used when StudyDate is
