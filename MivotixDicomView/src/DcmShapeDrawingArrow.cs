@@ -50,7 +50,7 @@ namespace Mivotix.Dicom.View
             this.parent = parent;
             _P = new PointF[2];
 
-            _TYPE = 120; // 화살표
+            _TYPE = TypeDrawingArrow; // 화살표
 
             // The default width is thicker than the angle lines, so the arrowhead cap can be seen.
             _LINE_WIDTH = 3.0f;

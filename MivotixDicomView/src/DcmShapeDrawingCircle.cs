@@ -15,7 +15,7 @@ namespace Mivotix.Dicom.View
         public DcmShapeDrawingCircle(Control parent, DcmViewImage dcmViewImage, XmlElement shape)
             : base(parent, dcmViewImage, shape)
         {
-            _TYPE = 140;
+            _TYPE = TypeDrawingCircle;
         }
 
         public override void Draw(Graphics g, Rectangle dst, float zoom, PointF location)

@@ -29,7 +29,7 @@ namespace Mivotix.Dicom.View
 			_MODE = SELECT_MODE.NONE;
 			_P = new PointF[2];
 			// Shape type code for this line shape.
-			_TYPE = 110;
+			_TYPE = TypeDrawingLine;
 			if (DcmPutXML(shape)) {
 				_STAT = EVENT_STATUS.COMPLETE;
 			}

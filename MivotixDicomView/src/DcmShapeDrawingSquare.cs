@@ -25,7 +25,7 @@ namespace Mivotix.Dicom.View
             : base(parent, dcmViewImage)
         {
             _P = new PointF[2];
-            _TYPE = 130;
+            _TYPE = TypeDrawingSquare;
             // A shape restored from XML skips the two-click placement; otherwise the constructor
             // starts in START, waiting for the first click.
             if (DcmPutXML(shape)) _STAT = EVENT_STATUS.COMPLETE;

@@ -46,7 +46,7 @@ namespace Mivotix.Dicom.View
 			_TEXT_FONT = new Font("ＭＳ ゴシック", 14, FontStyle.Regular);
 			_TEXT_COLOR = Color.Orange;
 			_TEXT_RECT = new RectangleF();
-			_TYPE = 160;
+			_TYPE = TypeDrawingText;
 
 			// XMLデータから復元
 			if (DcmPutXML(shape))

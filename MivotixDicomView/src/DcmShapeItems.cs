@@ -77,23 +77,23 @@ namespace Mivotix.Dicom.View
                     nType = GetInt(node, "TYPE", 0);
                     switch (nType)
                     {
-                        case 1: items.Add(new DcmShapeCut(parent, dcmViewImage, node)); break;//크롭(박스선택)
-                        case 10: items.Add(new DcmShapeMeasureDistance(parent, dcmViewImage, node)); break;
-                        case 20: items.Add(new DcmShapeMeasureArea(parent, dcmViewImage, node)); break;
-                        case 30: items.Add(new DcmShapeMeasureRoiCircle(parent, dcmViewImage, node)); break;
-                        case 42: items.Add(new DcmShapeMeasureRoiPolygon(parent, dcmViewImage, node)); break;
-                        case 44: items.Add(new DcmShapeMeasureRoiRect(parent, dcmViewImage, node)); break;
-                        case 40: items.Add(new DcmShapeMeasureRoiPoint(parent, dcmViewImage, node)); break;
-                        case 50: items.Add(new DcmShapeMeasureCTR(parent, dcmViewImage, node)); break;
-                        case 60: items.Add(new DcmShapeMeasureRatioLine(parent, dcmViewImage, node)); break;
-                        case 70: items.Add(new DcmShapeMeasureAngle3(parent, dcmViewImage, node)); break;
-                        case 80: items.Add(new DcmShapeMeasureAngle4(parent, dcmViewImage, node)); break;
-                        case 110: items.Add(new DcmShapeDrawingLine(parent, dcmViewImage, node)); break;
-                        case 120: items.Add(new DcmShapeDrawingArrow(parent, dcmViewImage, node)); break;
-                        case 130: items.Add(new DcmShapeDrawingSquare(parent, dcmViewImage, node)); break;
-                        case 140: items.Add(new DcmShapeDrawingCircle(parent, dcmViewImage, node)); break;
-                        case 150: items.Add(new DcmShapeDrawingPolygon(parent, dcmViewImage, node)); break;
-                        case 160: items.Add(new DcmShapeDrawingText(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeCut: items.Add(new DcmShapeCut(parent, dcmViewImage, node)); break;//크롭(박스선택)
+                        case DcmShapeItem.TypeMeasureDistance: items.Add(new DcmShapeMeasureDistance(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeMeasureArea: items.Add(new DcmShapeMeasureArea(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeMeasureRoiCircle: items.Add(new DcmShapeMeasureRoiCircle(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeMeasureRoiPolygon: items.Add(new DcmShapeMeasureRoiPolygon(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeMeasureRoiRect: items.Add(new DcmShapeMeasureRoiRect(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeMeasureRoiPoint: items.Add(new DcmShapeMeasureRoiPoint(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeMeasureCTR: items.Add(new DcmShapeMeasureCTR(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeMeasureRatioLine: items.Add(new DcmShapeMeasureRatioLine(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeMeasureAngle3: items.Add(new DcmShapeMeasureAngle3(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeMeasureAngle4: items.Add(new DcmShapeMeasureAngle4(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeDrawingLine: items.Add(new DcmShapeDrawingLine(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeDrawingArrow: items.Add(new DcmShapeDrawingArrow(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeDrawingSquare: items.Add(new DcmShapeDrawingSquare(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeDrawingCircle: items.Add(new DcmShapeDrawingCircle(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeDrawingPolygon: items.Add(new DcmShapeDrawingPolygon(parent, dcmViewImage, node)); break;
+                        case DcmShapeItem.TypeDrawingText: items.Add(new DcmShapeDrawingText(parent, dcmViewImage, node)); break;
                     }
                 }
             }

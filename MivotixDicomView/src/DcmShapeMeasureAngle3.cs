@@ -68,7 +68,7 @@ namespace Mivotix.Dicom.View
             _TEXT_COLOR = Color.White;
             _TEXT_RECT = new RectangleF();
 
-            _TYPE   = 70;
+            _TYPE   = TypeMeasureAngle3;
 
             // 복원
             if (DcmPutXML(shape))

@@ -61,7 +61,7 @@ namespace Mivotix.Dicom.View
             _TEXT_COLOR = Color.White;
             _TEXT_RECT = new Rectangle();
 
-            _TYPE = 80;
+            _TYPE = TypeMeasureAngle4;
             // A shape restored from XML is complete at once and skips the click sequence.
             if (DcmPutXML(shape)) {_STAT = EVENT_STATUS.COMPLETE;}
         }
@@ -353,21 +353,21 @@ namespace Mivotix.Dicom.View
 
                 // A connector is drawn between the midpoints of the two lines. A leader runs from
                 // the connector's midpoint to the nearest point of the label.
-                var point1 = CenterOfLine(_P[0], _P[1]);
-                var point2 = CenterOfLine(_P[2], _P[3]);
+                var fulcrum1 = CenterOfLine(_P[0], _P[1]);
+                var fulcrum2 = CenterOfLine(_P[2], _P[3]);
 
                 pen.Color = Color.White;
-                DrawLine(g, pen, point1.X, point1.Y, point2.X, point2.Y);
+                DrawLine(g, pen, fulcrum1.X, fulcrum1.Y, fulcrum2.X, fulcrum2.Y);
                 pen.Color = Color.Black;
-                DrawLine(g, pen, point1.X + 1, point1.Y + 1, point2.X + 1, point2.Y + 1);
+                DrawLine(g, pen, fulcrum1.X + 1, fulcrum1.Y + 1, fulcrum2.X + 1, fulcrum2.Y + 1);
 
-                var point3 = CenterOfLine(point1, point2);
-                var point4 = NearestPointF(point3, _TEXT_RECT);
+                var fulcrum = CenterOfLine(fulcrum1, fulcrum2);
+                var nearest = NearestPointF(fulcrum, _TEXT_RECT);
 
                 pen.Color = Color.White;
-                DrawLine(g, pen, point3.X, point3.Y, point4.X, point4.Y);
+                DrawLine(g, pen, fulcrum.X, fulcrum.Y, nearest.X, nearest.Y);
                 pen.Color = Color.Black;
-                DrawLine(g, pen, point3.X + 1, point3.Y + 1, point4.X + 1, point4.Y + 1);
+                DrawLine(g, pen, fulcrum.X + 1, fulcrum.Y + 1, nearest.X + 1, nearest.Y + 1);
             }
             // Once the first line is placed, it is shown in red while the second is drawn.
             if (_STAT == EVENT_STATUS.START2 || _STAT == EVENT_STATUS.END2) {
@@ -406,43 +406,43 @@ namespace Mivotix.Dicom.View
         /// </summary>
         public void CalcMeasure()
         {
-            double num1;
-            double num2 ;
-            double num3 ;
-            double num4 = 0;
-            double num5 = 0;
-            double num6 = 0;
-            string text1 = "";
-            string text2;
+            double dx1;
+            double dy1 ;
+            double dx2 ;
+            double dy2 = 0;
+            double dot = 0;
+            double length1 = 0;
+            string text = "";
+            string unit;
             int ans = 0;
             int ans1;
             int ans2;
 
-            text2 = "°";
+            unit = "°";
 
-            num1 = _P[1].X - _P[0].X;
-            num2 = _P[1].Y - _P[0].Y;
-            num3 = _P[3].X - _P[2].X;
-            num4 = _P[3].Y - _P[2].Y;
-            num5 = num1 * num3 + num2 * num4;
-            num6 = Math.Sqrt(num1 * num1 + num2 * num2);
-            var num7 = Math.Sqrt(num3 * num3 + num4 * num4);
+            dx1 = _P[1].X - _P[0].X;
+            dy1 = _P[1].Y - _P[0].Y;
+            dx2 = _P[3].X - _P[2].X;
+            dy2 = _P[3].Y - _P[2].Y;
+            dot = dx1 * dx2 + dy1 * dy2;
+            length1 = Math.Sqrt(dx1 * dx1 + dy1 * dy1);
+            var length2 = Math.Sqrt(dx2 * dx2 + dy2 * dy2);
             // The angle is the arccosine of the dot product over the product of lengths, truncated
             // to whole degrees. Lines (0,0)-(10,0) and (0,0)-(0,10) give a dot product of 0 and
             // 90°. An angle of 120° gives ans1 = 60, so 60° is shown: the result is always the
             // smaller of the two angles, from 0 to 90.
             // A cosine rounded past one is held at one; a zero-length line (NaN) counts as 0°.
-            var cos = num5 / (num6 * num7);
-            var xxx = Math.Acos(double.IsNaN(cos) ? 1 : Math.Max(-1, Math.Min(1, cos)));
-            ans = (int)((xxx * 180) / Math.PI);
-            ans1 = (int)(180 - (xxx * 180) / Math.PI);
+            var cos = dot / (length1 * length2);
+            var angle = Math.Acos(double.IsNaN(cos) ? 1 : Math.Max(-1, Math.Min(1, cos)));
+            ans = (int)((angle * 180) / Math.PI);
+            ans1 = (int)(180 - (angle * 180) / Math.PI);
             if (ans < ans1)
             {
-                text1 = (ans).ToString();
+                text = ans.ToString();
             }
             else
             {
-                text1 = (ans1).ToString();
+                text = ans1.ToString();
             }
             if(ans<ans1)
             {
@@ -453,8 +453,8 @@ namespace Mivotix.Dicom.View
                 ans2 = ans1;
             }
 
-            text1 = (ans2).ToString() + text2;
-            _TEXT = ((text1).ToString());
+            text = ans2.ToString() + unit;
+            _TEXT = text;
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Mivotix.Dicom.View
 			_TEXT_FONT = new Font("Courier New", 20.0f, FontStyle.Regular);
 			_TEXT_COLOR = Color.White;
 			_TEXT_RECT = new Rectangle();
-			_TYPE = 20;
+			_TYPE = TypeMeasureArea;
 
 			if(DcmPutXML(shape) == true)
 			{				

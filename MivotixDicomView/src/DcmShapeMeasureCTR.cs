@@ -16,7 +16,7 @@ public class DcmShapeMeasureCTR : DcmShapeItem {
 		_TEXT_FONT = new Font("Courier New", 20f, FontStyle.Regular);
 		_TEXT_COLOR = Color.White;
 		_TEXT_RECT = RectangleF.Empty;
-		_TYPE = 50;
+		_TYPE = TypeMeasureCTR;
 		// A shape restored from XML skips the four-click placement and starts complete.
 		if ( this.DcmPutXML(shape) ) _STAT = EVENT_STATUS.COMPLETE;
 	}

@@ -30,7 +30,7 @@ namespace Mivotix.Dicom.View
 			_TEXT_FONT = new Font("Courier New", 20.0f, FontStyle.Regular);
 			_TEXT_COLOR = Color.White;
 			_TEXT_RECT = new Rectangle();
-			_TYPE = 10;
+			_TYPE = TypeMeasureDistance;
 
 			// When the XML loads, the shape skips the click sequence and can be selected and
 			// dragged at once.

@@ -41,10 +41,10 @@ namespace Mivotix.Dicom.View
         {
             _P = new PointF[4];
             _TEXT = "";
-            _TEXT_FONT = new Font("Courier New", (float)(20), FontStyle.Regular);
+            _TEXT_FONT = new Font("Courier New", 20, FontStyle.Regular);
             _TEXT_COLOR = Color.White;
             _TEXT_RECT = new Rectangle();
-            _TYPE = 60;
+            _TYPE = TypeMeasureRatioLine;
 
             // A shape read from XML is finished at once, so its points must hold all four ends.
             if (DcmPutXML(shape) == true) _STAT = EVENT_STATUS.COMPLETE;
@@ -305,7 +305,7 @@ namespace Mivotix.Dicom.View
 
         public override void Draw(Graphics g, Rectangle dst, float zoom, PointF location)
         {
-            Pen penYellow = new Pen(Color.White, (float)(1));
+            Pen penYellow = new Pen(Color.White, 1);
             Pen penLine = new Pen(_LINE_COLOR, _LINE_WIDTH);
             Brush foreBrush = new SolidBrush(Color.Black);
             Brush textBrush = new SolidBrush(_TEXT_COLOR);
@@ -325,7 +325,7 @@ namespace Mivotix.Dicom.View
             if (_STAT == EVENT_STATUS.COMPLETE)
             {
 
-                // ¼±ÅÃÇÒ  수 있는 ¿µ¿ª ±×¸®±â
+                // 선택할 수 있는 영역 그리기
                 if ((_MODE == SELECT_MODE.ALL) || (_MODE == SELECT_MODE.LINE1) || (_MODE == SELECT_MODE.START1) || (_MODE == SELECT_MODE.END1))
                 {
                     DrawShapeHandle(g, _P[0].X, _P[0].Y);
@@ -337,32 +337,32 @@ namespace Mivotix.Dicom.View
                     DrawShapeHandle(g, _P[3].X, _P[3].Y);
                 }
 
-                // text ¿µ¿ª Ç¥½ÃÇÏ±â
+                // text 영역 표시하기
                 if ((_MODE == SELECT_MODE.ALL) || (_MODE == SELECT_MODE.TEXT))
                 {
                     penYellow.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
                     penYellow.Color = Color.White;
-                    g.DrawRectangle(penYellow, rect.Left - (float)(5), rect.Top - (float)(5), (float)(10), (float)(10));
-                    g.DrawRectangle(penYellow, rect.Right - (float)(5), rect.Top - (float)(5), (float)(10), (float)(10));
-                    g.DrawRectangle(penYellow, rect.Left - (float)(5), rect.Bottom - (float)(5), (float)(10), (float)(10));
-                    g.DrawRectangle(penYellow, rect.Right - (float)(5), rect.Bottom - (float)(5), (float)(10), (float)(10));
+                    g.DrawRectangle(penYellow, rect.Left - 5, rect.Top - 5, 10, 10);
+                    g.DrawRectangle(penYellow, rect.Right - 5, rect.Top - 5, 10, 10);
+                    g.DrawRectangle(penYellow, rect.Left - 5, rect.Bottom - 5, 10, 10);
+                    g.DrawRectangle(penYellow, rect.Right - 5, rect.Bottom - 5, 10, 10);
                     g.DrawRectangle(penYellow, rect.X, rect.Y, rect.Width, rect.Height);
 
                     penYellow.Color = Color.Black;
-                    g.DrawRectangle(penYellow, rect.Left - (float)(4), rect.Top - (float)(4), (float)(8), (float)(8));
-                    g.DrawRectangle(penYellow, rect.Right - (float)(4), rect.Top - (float)(4), (float)(8), (float)(8));
-                    g.DrawRectangle(penYellow, rect.Left - (float)(4), rect.Bottom - (float)(4), (float)(8), (float)(8));
-                    g.DrawRectangle(penYellow, rect.Right - (float)(4), rect.Bottom - (float)(4), (float)(8), (float)(8));
-                    g.DrawRectangle(penYellow, rect.X + (float)(1), rect.Y + (float)(1), rect.Width - (float)(2), rect.Height - (float)(2));
+                    g.DrawRectangle(penYellow, rect.Left - 4, rect.Top - 4, 8, 8);
+                    g.DrawRectangle(penYellow, rect.Right - 4, rect.Top - 4, 8, 8);
+                    g.DrawRectangle(penYellow, rect.Left - 4, rect.Bottom - 4, 8, 8);
+                    g.DrawRectangle(penYellow, rect.Right - 4, rect.Bottom - 4, 8, 8);
+                    g.DrawRectangle(penYellow, rect.X + 1, rect.Y + 1, rect.Width - 2, rect.Height - 2);
                 }
 
                 penLine.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
 
-                // ¼± ±×¸®±â
+                // 선 그리기
                 DrawLine(g, penLine, _P[0], _P[1]);
                 DrawLine(g, penLine, _P[2], _P[3]);
 
-                // text ±×¸®±â
+                // text 그리기
                 g.DrawString(_TEXT, _TEXT_FONT, foreBrush, rect.X, rect.Y, sf);
                 g.DrawString(_TEXT, _TEXT_FONT, foreBrush, rect.X + 2, rect.Y, sf);
                 g.DrawString(_TEXT, _TEXT_FONT, foreBrush, rect.X, rect.Y + 2, sf);

@@ -47,7 +47,7 @@ namespace Mivotix.Dicom.View
 		// コンストラクタ
 		public DcmShapeMeasureRoiCircle(Control parent, DcmViewImage dcmViewImage, XmlElement shape) :base(parent, dcmViewImage)
 		{
-			_TYPE        = 30;
+			_TYPE        = TypeMeasureRoiCircle;
 			_STAT        = EVENT_STATUS.START;
 			_MODE        = SELECT_MODE.NONE;
 			_P           = new PointF[2];

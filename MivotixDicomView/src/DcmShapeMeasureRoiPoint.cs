@@ -44,7 +44,7 @@ namespace Mivotix.Dicom.View
             this._TEXT_FONT = new Font("Courier New", 20, FontStyle.Regular);
             this._TEXT_COLOR = Color.White;
             this._TEXT_RECT = new Rectangle();
-            this._TYPE = 40;
+            this._TYPE = TypeMeasureRoiPoint;
 
             if (this.DcmPutXML(shape))
             {

@@ -61,7 +61,7 @@ public class DcmShapeMeasureRoiPolygon : DcmShapeItem {
 		_TEXT_FONT					= new Font("Courier New", 20, FontStyle.Regular);
 		_TEXT_COLOR					= Color.White;
 		_TEXT_RECT					= new RectangleF();
-		_TYPE                        = 42;
+		_TYPE                        = TypeMeasureRoiPolygon;
         // A shape restored from XML skips the drawing steps entirely.
         if (DcmPutXML(shape))
         {

@@ -54,7 +54,7 @@ namespace Mivotix.Dicom.View
 		/// </summary>
 		public DcmShapeMeasureRoiRect(Control parent,DcmViewImage dcmViewImage,XmlElement shape) : base(parent,dcmViewImage)
 		{
-			_TYPE = 44;
+			_TYPE = TypeMeasureRoiRect;
 			_P = new PointF[2];
 
 			_TEXT_FONT = new Font("Courier New", 20, FontStyle.Regular);
