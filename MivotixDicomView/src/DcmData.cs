@@ -330,9 +330,9 @@ namespace Mivotix.Dicom.View {
 				StudyData.AccessionNumber = AccessionNumber;
 				StudyData.StudyInstanceUID = StudyInstanceUID;
 				StudyData.StudyDescription = ds.GetString((uint)DcmTag.StudyDescription, "");
-				StudyData.Modality = ds.GetString((uint)DcmTag.Modality, "");;
+				StudyData.Modality = ds.GetString((uint)DcmTag.Modality, "");
 				StudyData.StudyDate = ds.GetString((uint)DcmTag.StudyDate, "");
-				StudyData.StudyTime = ds.GetString((uint)DcmTag.StudyTime, "");;
+				StudyData.StudyTime = ds.GetString((uint)DcmTag.StudyTime, "");
 				StudyData.InstitutionName = ds.GetString((uint)DcmTag.InstitutionName, "");
 				StudyData.OperatorName = ds.GetString((uint)DcmTag.OperatorName, "");
 				StudyData.ReferringPhysicianName = ds.GetString((uint)DcmTag.ReferringPhysicianName, "");
