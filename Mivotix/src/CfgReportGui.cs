@@ -67,7 +67,7 @@ namespace Mivotix
                         Impression = GetBool(node0, "Impression", false);
                         // Read back with the same attribute name, spelling included, that Save
                         // writes.
-                        ImpressionHeiht = (float)GetFloat(node0, "ImpressionHeiht", (float)30.0);
+                        ImpressionHeiht = GetFloat(node0, "ImpressionHeiht", 30.0F);
                     }
                 }
             }

@@ -154,7 +154,7 @@ namespace Mivotix
 
             for (int i = 0; i < items.Length; i++)
             {
-                StorageInfo storage = (StorageInfo)items[i];
+                StorageInfo storage = items[i];
 
                 childElement = doc.CreateElement("item");
                 childElement.SetAttribute("name", storage.name);
@@ -208,7 +208,7 @@ namespace Mivotix
             {
                 if (items[i].instance.Equals(Instance) && items[i].status.Equals("ACTIVE"))
                 {
-                    return (StorageInfo)items[i];
+                    return items[i];
                 }
             }
             return null;
@@ -243,7 +243,7 @@ namespace Mivotix
                 return null;
             for (int i = 0; i < items.Length; i++)
             {
-                StorageInfo storage = (StorageInfo)items[i];
+                StorageInfo storage = items[i];
 
                 if(!storage.status.Equals("INACTIVE"))
                 {

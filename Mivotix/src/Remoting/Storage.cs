@@ -96,7 +96,7 @@ namespace Mivotix.Remoting
 			}
 			try {
 				Dataset ds = new Dataset();
-				ds.ReadFile(fis, null, (uint)Tags.PixelData);
+				ds.ReadFile(fis, null, Tags.PixelData);
 				fis.Close();
 				fis = null;
 				return DoStore(ds, dcmFile, null, null, true, FixPatientIDLength);
