@@ -433,7 +433,7 @@ namespace Mivotix.Dicom.View {
 						// Worked example: a FrameTime of 40 ms gives 1000/40 + 0.5 = 25.5, and
 						// storing it in the float CineRate keeps 25.5, so the +0.5 does not round
 						// to a whole rate here.
-						ImageData.CineRate = (float)(1000/display_frame_time + 0.5f);
+						ImageData.CineRate = 1000/display_frame_time + 0.5f;
 					}
 				}
 				if (ImageData.CineRate<=0) ImageData.CineRate = 15;		// defalut

@@ -17,11 +17,11 @@ namespace Mivotix.Dicom.View
 	/// </summary>
 	public class DcmDirReader
 	{
-		const uint UNDEFINED_TAG = (uint)0x00000000;
-		const uint TS_ID_TAG = (uint)0x00020010;
-		const uint ITEM_TAG = (uint)0xFFFEE000;
-		const uint ITEM_DELIMITATION_ITEM_TAG = (uint)0xFFFEE00D;
-		const uint SEQ_DELIMITATION_ITEM_TAG = (uint)0xFFFEE0DD;
+		const uint UNDEFINED_TAG = 0x00000000;
+		const uint TS_ID_TAG = 0x00020010;
+		const uint ITEM_TAG = 0xFFFEE000;
+		const uint ITEM_DELIMITATION_ITEM_TAG = 0xFFFEE00D;
+		const uint SEQ_DELIMITATION_ITEM_TAG = 0xFFFEE0DD;
 
 		const int _LITTLE_ENDIAN = 1;
 

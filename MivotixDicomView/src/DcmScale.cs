@@ -406,8 +406,8 @@ namespace Mivotix.Dicom.View {
 
 			fixed (byte* ptr1 = &ibuff[0])
 			fixed (byte* ptr2 = &ret[0]) {
-				byte* srcPtr = (byte*)ptr1;
-				byte* dstPtr = (byte*)ptr2;
+				byte* srcPtr = ptr1;
+				byte* dstPtr = ptr2;
 
 				int pos0, pos1, pos2, pos3;
 				for (y = 0; y < dstHeight; y++) {

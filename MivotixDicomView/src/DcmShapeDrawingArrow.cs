@@ -96,7 +96,7 @@ namespace Mivotix.Dicom.View
                 case EVENT_STATUS.END:
                     // The high bit 0x8000 of GetAsyncKeyState is set while Shift is held down; the
                     // head's Y is then pinned to the tail's Y, which makes the arrow horizontal.
-                    if ((win32.GetAsyncKeyState((int)Keys.ShiftKey) & (long)0x8000) == (long)0x8000)
+                    if ((win32.GetAsyncKeyState((int)Keys.ShiftKey) & 0x8000) == 0x8000)
                     {
                         _P[1] = PointToImage(e.X, e.Y);
                         _P[1].Y = _P[0].Y;
@@ -185,7 +185,7 @@ namespace Mivotix.Dicom.View
                 {
                     // The preview uses the same Shift rule as the final click, so the placed head
                     // matches what was shown.
-                    if ((win32.GetAsyncKeyState((int)Keys.ShiftKey) & (long)0x8000) == (long)0x8000)
+                    if ((win32.GetAsyncKeyState((int)Keys.ShiftKey) & 0x8000) == 0x8000)
                     {
                         _P[1] = PointToImage(e.X, e.Y);
                         _P[1].Y = _P[0].Y;

@@ -110,7 +110,7 @@ namespace Mivotix.Dicom.View
 			if (e.Button != MouseButtons.Left && IsComplete())
 			{
 				PointF pt = PointToImage(e.X, e.Y);
-				int mode = (int)HitTestAll(pt, pt);
+				int mode = HitTestAll(pt, pt);
 				if (mode == (int)SELECT_MODE.LINE
 					|| mode == (int)SELECT_MODE.TEXT
 					)

@@ -595,7 +595,7 @@ namespace Mivotix.Dicom.View
 			// the arc so it bulges to the same side relative to the direction from pt1 to pt2.
 			if(dx < 0)
 			{
-				dangle = (float)-90 - ((float)90 - dangle);
+				dangle = -90 - (90 - dangle);
 			}
 
 			PointF rotateCenterPt = RotatePoint(new PointF(circleX, circleY), dangle, new PointF(pMediumX, pMediumY));

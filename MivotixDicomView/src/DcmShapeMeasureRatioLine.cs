@@ -88,7 +88,7 @@ namespace Mivotix.Dicom.View
 
                     // The label starts just below and left of the first point, at 100 by 25, until
                     // Draw resizes it to fit the text.
-                    _TEXT_RECT = new RectangleF(_P[0].X - 10, _P[0].Y + 20, (float)100, (float)25);
+                    _TEXT_RECT = new RectangleF(_P[0].X - 10, _P[0].Y + 20, 100, 25);
 
                     CalcMeasure();
                     ShapeComplete();
