@@ -179,7 +179,7 @@ namespace Mivotix.Remoting
         bool IsMAMMOGRAPHY(Dataset ds)
         {
             // GetString is called with no default here, unlike the body-part read below.
-            string EquipmentModality = _ds.GetString(0x00080060);
+            string EquipmentModality = _ds.GetString(DCM.Modality);
 
             if (EquipmentModality.IndexOf("CR") == -1)
             {
@@ -219,7 +219,7 @@ namespace Mivotix.Remoting
 
 
                 // 처음 입력될 때 Series Modality 와 같은 값을 갖도록 처리함
-                ModalitiesInStudy = _ds.GetString(0x00080060);
+                ModalitiesInStudy = _ds.GetString(DCM.Modality);
                 
                 // A CR mammography series is recorded as MG instead of CR.
                 if (IsMAMMOGRAPHY(_ds))
@@ -276,7 +276,7 @@ namespace Mivotix.Remoting
 
                 }
 
-                string ModalityInSeries = _ds.GetString(0x00080060, "");
+                string ModalityInSeries = _ds.GetString(DCM.Modality, "");
                 if (IsMAMMOGRAPHY(_ds))
                 {
                     ModalityInSeries = "MG";
@@ -284,11 +284,11 @@ namespace Mivotix.Remoting
 
                 // This value only gates the append below; an empty one leaves ModalitiesInStudy
                 // unchanged.
-                string ModalitiesInStudySet = _ds.GetString(0x00280004, "");
+                string PhotometricInterpretation = _ds.GetString(HexTags.PhotometricInterpretation, "");
 
                 // IndexOf is a substring test, so a modality already contained in the list text is
                 // not added again.
-                if (ModalitiesInStudy.IndexOf(ModalityInSeries) == -1 && ModalitiesInStudySet != "")
+                if (ModalitiesInStudy.IndexOf(ModalityInSeries) == -1 && PhotometricInterpretation != "")
                 {
                     // Entries are backslash-separated, for example "CT" plus "MR" gives "CT\MR".
                     ModalitiesInStudy += (ModalitiesInStudy != "") ? @"\" + ModalityInSeries : ModalityInSeries;
@@ -382,7 +382,7 @@ namespace Mivotix.Remoting
 
             // When present, the dataset's own modality list replaces the value built by Insert or
             // Update.
-            string setModalitiesInStudy = ds.GetString(0x00080061, "");
+            string setModalitiesInStudy = ds.GetString(Tags.ModalitiesInStudy, "");
             if (setModalitiesInStudy != "")
             {
                 ModalitiesInStudy = setModalitiesInStudy;
