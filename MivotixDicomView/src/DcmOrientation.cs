@@ -109,7 +109,7 @@ namespace Mivotix.Dicom.View
 
             try
             {
-                float[] tmp = ds.GetFloats(0x00200037u);
+                float[] tmp = ds.GetFloats((uint)DcmTag.ImageOrientation);
                 if (tmp == null)
                 {
                     return;

@@ -14,7 +14,7 @@ public class DcmSeriesSort : IComparer {
     /// <summary>
     /// Series Number tag (0020,0011); set to 0 to order by row id instead.
     /// </summary>
-    public uint SortKey = 0x00200011u;
+    public uint SortKey = (uint)DcmTag.SeriesNumber;
     public DcmSeriesSort()
     {
     }
@@ -53,7 +53,7 @@ public class DcmSeriesSort : IComparer {
             if(this.SortKey == 0u) {
                 return (int)(s1.SeriesRowId - s2.SeriesRowId);
             }
-            else if(this.SortKey == 0x00200011u) {
+            else if(this.SortKey == (uint)DcmTag.SeriesNumber) {
                 return int.Parse(s1.SeriesNumber) - int.Parse(s2.SeriesNumber);
             }
         } catch { return(0); }
