@@ -264,7 +264,7 @@ namespace Mivotix.Dicom.View
 				{
 					float size = GetFloat(shape, "FONT_SIZE",12);
 					FontStyle style = GetFontStyle(shape, "FONT_STYLE", FontStyle.Regular);
-					GraphicsUnit unit = GetGraphicsUnit(shape, "FONT_UNIT", GraphicsUnit.Point);
+					GraphicsUnit unit = GeGraphicsUnit(shape, "FONT_UNIT", GraphicsUnit.Point);
 					// The font character-set byte defaults to 1 when absent. Values outside 0..255
 					// are truncated by the byte cast.
 					byte GdiCharSet   = (byte)GetInt(shape, "FONT_GDI",1);
@@ -299,8 +299,8 @@ namespace Mivotix.Dicom.View
 		/// <param name="node"><see cref="XmlNode"/></param>
 		/// <param name="name">특성 값</param>
 		/// <param name="def">기본 값</param>
-		#region .. GetGraphicsUnit ..
-		public GraphicsUnit GetGraphicsUnit(XmlNode node, string name, GraphicsUnit def)
+		#region .. GeGraphicsUnit ..
+		public GraphicsUnit GeGraphicsUnit(XmlNode node, string name, GraphicsUnit def)
 		{
 			string attr = GetString(node, name, "");
 			if( attr.Equals("Display")) return GraphicsUnit.Display;
